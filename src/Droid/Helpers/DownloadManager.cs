@@ -1,0 +1,189 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Net;
+using System.Threading;
+using System.Threading.Tasks;
+using RadiologyMeasurements.Helpers;
+using RadiologyMeasurements.ViewModels;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+
+namespace RadiologyMeasurements.Droid.Helpers
+{
+    /// <summary>
+    /// Single shared instance tracking active downloads.
+    /// </summary>
+    public class DownloadManager
+    {
+        private static DownloadManager _Instance = new DownloadManager();
+        public static DownloadManager Instance
+        {
+            get
+            {
+                return _Instance;
+            }
+        }
+
+        /// <summary>
+        /// A bag has no order; removal takes an arbitrary item, not necessarily the given one.
+        /// </summary>
+        public ConcurrentBag<FileToDownload> Queue { get; private set; } = new ConcurrentBag<FileToDownload>();
+        private DownloadManager()
+        {
+
+        }
+
+        private void EnQueue(FileToDownload fileToDownload)
+        {
+            Queue.Add(fileToDownload);
+        }
+
+        private void Unqueue(FileToDownload fileToDownload)
+        {
+            // Takes any item from the bag; the argument only receives the removed element.
+            Queue.TryTake(out fileToDownload);
+        }
+
+        /// <summary>
+        /// Cancels every queued download and empties the queue.
+        /// </summary>
+        public void CancelAll()
+        {
+            foreach (var file in Queue)
+            {
+                file.Cancel();
+            }
+
+            Queue.Clear();
+        }
+
+        /// <summary>
+        /// Downloads one file, checks its MD5 and writes it to the Images folder; the task yields
+        /// true only when the file was stored.
+        /// </summary>
+        public Task<bool> StartDownload(FileToDownload filetoDownload)
+        {
+            filetoDownload.Status = DownloadFileStatus.QUEUED;
+            var url = filetoDownload.Url;
+            EnQueue(filetoDownload);
+            var tcs = new TaskCompletionSource<bool>();
+            var webClient = new WebClient();
+            // Cancelling the file's token aborts the underlying WebClient request.
+            filetoDownload.Token.Register(() => webClient.CancelAsync());
+            webClient.DownloadDataCompleted += (s, e) =>
+            {
+                // A cancelled download neither completes the task nor notifies listeners.
+                if (e.Cancelled) return;
+                if (e.Error != null)
+                {
+                    tcs.SetResult(false);
+                    Unqueue(filetoDownload);
+                    filetoDownload.NotifyPropertyChanged(DownloadFileStatus.FAILED);
+                    return;
+                }
+                var data = e.Result;
+                var MD5 = MD5Helper.CalculateMD5(data);
+                var _MD5 = filetoDownload.MD5;
+                // Data is stored only when the computed checksum equals the expected one.
+                if (MD5 == _MD5)
+                {
+                    var root = FileAccessHelper.GetImagesFolder();
+                    var path = Path.Combine(root, filetoDownload.Filename);
+                    // Rejects a filename that resolves outside the Images folder, for example
+                    // "../x.png".
+                    if (!IsInsideFolder(root, path))
+                    {
+                        tcs.SetResult(false);
+                        Unqueue(filetoDownload);
+                        filetoDownload.NotifyPropertyChanged(DownloadFileStatus.FAILED);
+                        return;
+                    }
+                    File.WriteAllBytes(path, data);
+                    tcs.SetResult(true);
+                    Unqueue(filetoDownload);
+                    filetoDownload.NotifyPropertyChanged(DownloadFileStatus.COMPLETED);
+                    return;
+                }
+                // On checksum mismatch the file leaves the queue but no status event is raised.
+                tcs.SetResult(false);
+                Unqueue(filetoDownload);
+            };
+            var uri = new Uri(url);
+            webClient.DownloadDataAsync(uri, filetoDownload.Token);
+            return tcs.Task;
+        }
+
+        public enum DownloadFileStatus
+        {
+            NONE,
+            QUEUED,
+            COMPLETED,
+            FAILED
+        };
+
+        public class FileToDownload
+        {
+            public string Filename { get; set; }
+            public string Url { get; set; }
+            public string MD5 { get; set; }
+            public DownloadFileStatus Status { get; set; }
+
+            /// <summary>
+            /// Raised with the file itself after its Status has been updated.
+            /// </summary>
+            public delegate void PropertyChangedDelegate(FileToDownload file);
+            public event PropertyChangedDelegate PropertyChanged;
+
+            public CancellationTokenSource TokenSource { get; private set; }
+            public CancellationToken Token { get; private set; }
+            /// <summary>
+            /// Every file starts in NONE with its own cancellation source.
+            /// </summary>
+            public FileToDownload()
+            {
+                Status = DownloadFileStatus.NONE;
+                TokenSource = new CancellationTokenSource();
+                Token = TokenSource.Token;
+            }
+
+            public void NotifyPropertyChanged(DownloadFileStatus status)
+            {
+                Status = status;
+                if (PropertyChanged != null)
+                {
+                    PropertyChanged(this);
+                }
+            }
+
+            public void Cancel()
+            {
+                this.TokenSource.Cancel();
+            }
+        }
+        private static string GetImageName(string url)
+        {
+            try
+            {
+                var uri = new Uri(App.BackendUrl + "/uploaded/" + url);
+                var filename = Path.GetFileName(uri.AbsolutePath);
+                return filename;
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// A trailing separator is added so a sibling such as "Images2" does not match the prefix
+        /// of "Images".
+        /// </summary>
+        private static bool IsInsideFolder(string folder, string path)
+        {
+            var fullFolder = Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            var fullPath = Path.GetFullPath(path);
+            return fullPath.StartsWith(fullFolder, StringComparison.Ordinal);
+        }
+    }
+}

@@ -1,0 +1,770 @@
+#pragma warning disable 1591
+
+namespace RadiologyMeasurements.Droid {
+    
+    
+    public partial class Resource {
+        
+        public class Layout {
+            
+            // aapt resource value: 0x7f0b0000
+            public const int abc_action_bar_title_item = 2131427328;
+            
+            // aapt resource value: 0x7f0b0001
+            public const int abc_action_bar_up_container = 2131427329;
+            
+            // aapt resource value: 0x7f0b0002
+            public const int abc_action_menu_item_layout = 2131427330;
+            
+            // aapt resource value: 0x7f0b0003
+            public const int abc_action_menu_layout = 2131427331;
+            
+            // aapt resource value: 0x7f0b0004
+            public const int abc_action_mode_bar = 2131427332;
+            
+            // aapt resource value: 0x7f0b0005
+            public const int abc_action_mode_close_item_material = 2131427333;
+            
+            // aapt resource value: 0x7f0b0006
+            public const int abc_activity_chooser_view = 2131427334;
+            
+            // aapt resource value: 0x7f0b0007
+            public const int abc_activity_chooser_view_list_item = 2131427335;
+            
+            // aapt resource value: 0x7f0b0008
+            public const int abc_alert_dialog_button_bar_material = 2131427336;
+            
+            // aapt resource value: 0x7f0b0009
+            public const int abc_alert_dialog_material = 2131427337;
+            
+            // aapt resource value: 0x7f0b000a
+            public const int abc_alert_dialog_title_material = 2131427338;
+            
+            // aapt resource value: 0x7f0b000b
+            public const int abc_cascading_menu_item_layout = 2131427339;
+            
+            // aapt resource value: 0x7f0b000c
+            public const int abc_dialog_title_material = 2131427340;
+            
+            // aapt resource value: 0x7f0b000d
+            public const int abc_expanded_menu_layout = 2131427341;
+            
+            // aapt resource value: 0x7f0b000e
+            public const int abc_list_menu_item_checkbox = 2131427342;
+            
+            // aapt resource value: 0x7f0b000f
+            public const int abc_list_menu_item_icon = 2131427343;
+            
+            // aapt resource value: 0x7f0b0010
+            public const int abc_list_menu_item_layout = 2131427344;
+            
+            // aapt resource value: 0x7f0b0011
+            public const int abc_list_menu_item_radio = 2131427345;
+            
+            // aapt resource value: 0x7f0b0012
+            public const int abc_popup_menu_header_item_layout = 2131427346;
+            
+            // aapt resource value: 0x7f0b0013
+            public const int abc_popup_menu_item_layout = 2131427347;
+            
+            // aapt resource value: 0x7f0b0014
+            public const int abc_screen_content_include = 2131427348;
+            
+            // aapt resource value: 0x7f0b0015
+            public const int abc_screen_simple = 2131427349;
+            
+            // aapt resource value: 0x7f0b0016
+            public const int abc_screen_simple_overlay_action_mode = 2131427350;
+            
+            // aapt resource value: 0x7f0b0017
+            public const int abc_screen_toolbar = 2131427351;
+            
+            // aapt resource value: 0x7f0b0018
+            public const int abc_search_dropdown_item_icons_2line = 2131427352;
+            
+            // aapt resource value: 0x7f0b0019
+            public const int abc_search_view = 2131427353;
+            
+            // aapt resource value: 0x7f0b001a
+            public const int abc_select_dialog_material = 2131427354;
+            
+            // aapt resource value: 0x7f0b001b
+            public const int abc_tooltip = 2131427355;
+            
+            // aapt resource value: 0x7f0b001c
+            public const int AboutDetailLayout = 2131427356;
+            
+            // aapt resource value: 0x7f0b001d
+            public const int AboutFragment = 2131427357;
+            
+            // aapt resource value: 0x7f0b001e
+            public const int AppInfoCell = 2131427358;
+            
+            // aapt resource value: 0x7f0b001f
+            public const int BottomTabLayout = 2131427359;
+            
+            // aapt resource value: 0x7f0b0020
+            public const int browser_actions_context_menu_page = 2131427360;
+            
+            // aapt resource value: 0x7f0b0021
+            public const int browser_actions_context_menu_row = 2131427361;
+            
+            // aapt resource value: 0x7f0b0022
+            public const int CategoriesFragment = 2131427362;
+            
+            // aapt resource value: 0x7f0b0023
+            public const int CategoryWithImageCell = 2131427363;
+            
+            // aapt resource value: 0x7f0b0024
+            public const int custom_dialog = 2131427364;
+            
+            // aapt resource value: 0x7f0b0025
+            public const int design_bottom_navigation_item = 2131427365;
+            
+            // aapt resource value: 0x7f0b0026
+            public const int design_bottom_sheet_dialog = 2131427366;
+            
+            // aapt resource value: 0x7f0b0027
+            public const int design_layout_snackbar = 2131427367;
+            
+            // aapt resource value: 0x7f0b0028
+            public const int design_layout_snackbar_include = 2131427368;
+            
+            // aapt resource value: 0x7f0b0029
+            public const int design_layout_tab_icon = 2131427369;
+            
+            // aapt resource value: 0x7f0b002a
+            public const int design_layout_tab_text = 2131427370;
+            
+            // aapt resource value: 0x7f0b002b
+            public const int design_menu_item_action_area = 2131427371;
+            
+            // aapt resource value: 0x7f0b002c
+            public const int design_navigation_item = 2131427372;
+            
+            // aapt resource value: 0x7f0b002d
+            public const int design_navigation_item_header = 2131427373;
+            
+            // aapt resource value: 0x7f0b002e
+            public const int design_navigation_item_separator = 2131427374;
+            
+            // aapt resource value: 0x7f0b002f
+            public const int design_navigation_item_subheader = 2131427375;
+            
+            // aapt resource value: 0x7f0b0030
+            public const int design_navigation_menu = 2131427376;
+            
+            // aapt resource value: 0x7f0b0031
+            public const int design_navigation_menu_item = 2131427377;
+            
+            // aapt resource value: 0x7f0b0032
+            public const int design_text_input_end_icon = 2131427378;
+            
+            // aapt resource value: 0x7f0b0033
+            public const int design_text_input_start_icon = 2131427379;
+            
+            // aapt resource value: 0x7f0b0034
+            public const int FallbackTabbarDoNotUse = 2131427380;
+            
+            // aapt resource value: 0x7f0b0035
+            public const int FallbackToolbarDoNotUse = 2131427381;
+            
+            // aapt resource value: 0x7f0b0036
+            public const int FlyoutContent = 2131427382;
+            
+            // aapt resource value: 0x7f0b0037
+            public const int Home = 2131427383;
+            
+            // aapt resource value: 0x7f0b0038
+            public const int ImageCell = 2131427384;
+            
+            // aapt resource value: 0x7f0b0039
+            public const int MeasureLayout = 2131427385;
+            
+            // aapt resource value: 0x7f0b003a
+            public const int MenuCell = 2131427386;
+            
+            // aapt resource value: 0x7f0b003b
+            public const int Mesure = 2131427387;
+            
+            // aapt resource value: 0x7f0b003c
+            public const int MesureCell = 2131427388;
+            
+            // aapt resource value: 0x7f0b003d
+            public const int mtrl_alert_dialog = 2131427389;
+            
+            // aapt resource value: 0x7f0b003e
+            public const int mtrl_alert_dialog_actions = 2131427390;
+            
+            // aapt resource value: 0x7f0b003f
+            public const int mtrl_alert_dialog_title = 2131427391;
+            
+            // aapt resource value: 0x7f0b0040
+            public const int mtrl_alert_select_dialog_item = 2131427392;
+            
+            // aapt resource value: 0x7f0b0041
+            public const int mtrl_alert_select_dialog_multichoice = 2131427393;
+            
+            // aapt resource value: 0x7f0b0042
+            public const int mtrl_alert_select_dialog_singlechoice = 2131427394;
+            
+            // aapt resource value: 0x7f0b0043
+            public const int mtrl_calendar_day = 2131427395;
+            
+            // aapt resource value: 0x7f0b0045
+            public const int mtrl_calendar_days_of_week = 2131427397;
+            
+            // aapt resource value: 0x7f0b0044
+            public const int mtrl_calendar_day_of_week = 2131427396;
+            
+            // aapt resource value: 0x7f0b0046
+            public const int mtrl_calendar_horizontal = 2131427398;
+            
+            // aapt resource value: 0x7f0b0047
+            public const int mtrl_calendar_month = 2131427399;
+            
+            // aapt resource value: 0x7f0b004a
+            public const int mtrl_calendar_months = 2131427402;
+            
+            // aapt resource value: 0x7f0b0048
+            public const int mtrl_calendar_month_labeled = 2131427400;
+            
+            // aapt resource value: 0x7f0b0049
+            public const int mtrl_calendar_month_navigation = 2131427401;
+            
+            // aapt resource value: 0x7f0b004b
+            public const int mtrl_calendar_vertical = 2131427403;
+            
+            // aapt resource value: 0x7f0b004c
+            public const int mtrl_calendar_year = 2131427404;
+            
+            // aapt resource value: 0x7f0b004d
+            public const int mtrl_layout_snackbar = 2131427405;
+            
+            // aapt resource value: 0x7f0b004e
+            public const int mtrl_layout_snackbar_include = 2131427406;
+            
+            // aapt resource value: 0x7f0b004f
+            public const int mtrl_picker_actions = 2131427407;
+            
+            // aapt resource value: 0x7f0b0050
+            public const int mtrl_picker_dialog = 2131427408;
+            
+            // aapt resource value: 0x7f0b0051
+            public const int mtrl_picker_fullscreen = 2131427409;
+            
+            // aapt resource value: 0x7f0b0052
+            public const int mtrl_picker_header_dialog = 2131427410;
+            
+            // aapt resource value: 0x7f0b0053
+            public const int mtrl_picker_header_fullscreen = 2131427411;
+            
+            // aapt resource value: 0x7f0b0054
+            public const int mtrl_picker_header_selection_text = 2131427412;
+            
+            // aapt resource value: 0x7f0b0055
+            public const int mtrl_picker_header_title_text = 2131427413;
+            
+            // aapt resource value: 0x7f0b0056
+            public const int mtrl_picker_header_toggle = 2131427414;
+            
+            // aapt resource value: 0x7f0b0057
+            public const int mtrl_picker_text_input_date = 2131427415;
+            
+            // aapt resource value: 0x7f0b0058
+            public const int mtrl_picker_text_input_date_range = 2131427416;
+            
+            // aapt resource value: 0x7f0b0059
+            public const int notification_action = 2131427417;
+            
+            // aapt resource value: 0x7f0b005a
+            public const int notification_action_tombstone = 2131427418;
+            
+            // aapt resource value: 0x7f0b005b
+            public const int notification_media_action = 2131427419;
+            
+            // aapt resource value: 0x7f0b005c
+            public const int notification_media_cancel_action = 2131427420;
+            
+            // aapt resource value: 0x7f0b005d
+            public const int notification_template_big_media = 2131427421;
+            
+            // aapt resource value: 0x7f0b005e
+            public const int notification_template_big_media_custom = 2131427422;
+            
+            // aapt resource value: 0x7f0b005f
+            public const int notification_template_big_media_narrow = 2131427423;
+            
+            // aapt resource value: 0x7f0b0060
+            public const int notification_template_big_media_narrow_custom = 2131427424;
+            
+            // aapt resource value: 0x7f0b0061
+            public const int notification_template_custom_big = 2131427425;
+            
+            // aapt resource value: 0x7f0b0062
+            public const int notification_template_icon_group = 2131427426;
+            
+            // aapt resource value: 0x7f0b0063
+            public const int notification_template_lines_media = 2131427427;
+            
+            // aapt resource value: 0x7f0b0064
+            public const int notification_template_media = 2131427428;
+            
+            // aapt resource value: 0x7f0b0065
+            public const int notification_template_media_custom = 2131427429;
+            
+            // aapt resource value: 0x7f0b0066
+            public const int notification_template_part_chronometer = 2131427430;
+            
+            // aapt resource value: 0x7f0b0067
+            public const int notification_template_part_time = 2131427431;
+            
+            // aapt resource value: 0x7f0b0068
+            public const int ReferenceCell = 2131427432;
+            
+            // aapt resource value: 0x7f0b0069
+            public const int ReferencesFragment = 2131427433;
+            
+            // aapt resource value: 0x7f0b006a
+            public const int RootLayout = 2131427434;
+            
+            // aapt resource value: 0x7f0b006b
+            public const int SecondListeCategory = 2131427435;
+            
+            // aapt resource value: 0x7f0b006c
+            public const int sectionCell = 2131427436;
+            
+            // aapt resource value: 0x7f0b006d
+            public const int select_dialog_item_material = 2131427437;
+            
+            // aapt resource value: 0x7f0b006e
+            public const int select_dialog_multichoice_material = 2131427438;
+            
+            // aapt resource value: 0x7f0b006f
+            public const int select_dialog_singlechoice_material = 2131427439;
+            
+            // aapt resource value: 0x7f0b0070
+            public const int ShellContent = 2131427440;
+            
+            // aapt resource value: 0x7f0b0071
+            public const int support_simple_spinner_dropdown_item = 2131427441;
+            
+            // aapt resource value: 0x7f0b0072
+            public const int SynchronizationActivity = 2131427442;
+            
+            // aapt resource value: 0x7f0b0073
+            public const int Tabbar = 2131427443;
+            
+            // aapt resource value: 0x7f0b0074
+            public const int test_action_chip = 2131427444;
+            
+            // aapt resource value: 0x7f0b0075
+            public const int test_chip_zero_corner_radius = 2131427445;
+            
+            // aapt resource value: 0x7f0b0076
+            public const int test_design_checkbox = 2131427446;
+            
+            // aapt resource value: 0x7f0b0077
+            public const int test_design_radiobutton = 2131427447;
+            
+            // aapt resource value: 0x7f0b0078
+            public const int test_reflow_chipgroup = 2131427448;
+            
+            // aapt resource value: 0x7f0b0079
+            public const int test_toolbar = 2131427449;
+            
+            // aapt resource value: 0x7f0b007a
+            public const int test_toolbar_custom_background = 2131427450;
+            
+            // aapt resource value: 0x7f0b007b
+            public const int test_toolbar_elevation = 2131427451;
+            
+            // aapt resource value: 0x7f0b007c
+            public const int test_toolbar_surface = 2131427452;
+            
+            // aapt resource value: 0x7f0b0082
+            public const int TextCell = 2131427458;
+            
+            // aapt resource value: 0x7f0b0081
+            public const int text_view_without_line_height = 2131427457;
+            
+            // aapt resource value: 0x7f0b007d
+            public const int text_view_with_line_height_from_appearance = 2131427453;
+            
+            // aapt resource value: 0x7f0b007e
+            public const int text_view_with_line_height_from_layout = 2131427454;
+            
+            // aapt resource value: 0x7f0b007f
+            public const int text_view_with_line_height_from_style = 2131427455;
+            
+            // aapt resource value: 0x7f0b0080
+            public const int text_view_with_theme_line_height = 2131427456;
+            
+            // aapt resource value: 0x7f0b0083
+            public const int TitleCell = 2131427459;
+            
+            // aapt resource value: 0x7f0b0084
+            public const int Toolbar = 2131427460;
+            
+            // aapt resource value: 0x7f0b0085
+            public const int VerbatimCell = 2131427461;
+            
+            // aapt resource value: 0x7f0b0086
+            public const int Zoom = 2131427462;
+            
+            static Layout() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Layout() {
+            }
+        }
+        
+        public class Menu {
+            
+            // aapt resource value: 0x7f0c0000
+            public const int bottom_navigation_main = 2131492864;
+            
+            // aapt resource value: 0x7f0c0001
+            public const int toolbarMenu = 2131492865;
+            
+            static Menu() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Menu() {
+            }
+        }
+        
+        public class Mipmap {
+            
+            // aapt resource value: 0x7f0d0000
+            public const int Icon = 2131558400;
+            
+            // aapt resource value: 0x7f0d0001
+            public const int References = 2131558401;
+            
+            static Mipmap() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Mipmap() {
+            }
+        }
+        
+        public class Plurals {
+            
+            // aapt resource value: 0x7f0e0000
+            public const int mtrl_badge_content_description = 2131623936;
+            
+            static Plurals() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Plurals() {
+            }
+        }
+        
+        public class String {
+            
+            // aapt resource value: 0x7f0f0000
+            public const int abc_action_bar_home_description = 2131689472;
+            
+            // aapt resource value: 0x7f0f0001
+            public const int abc_action_bar_up_description = 2131689473;
+            
+            // aapt resource value: 0x7f0f0002
+            public const int abc_action_menu_overflow_description = 2131689474;
+            
+            // aapt resource value: 0x7f0f0003
+            public const int abc_action_mode_done = 2131689475;
+            
+            // aapt resource value: 0x7f0f0005
+            public const int abc_activitychooserview_choose_application = 2131689477;
+            
+            // aapt resource value: 0x7f0f0004
+            public const int abc_activity_chooser_view_see_all = 2131689476;
+            
+            // aapt resource value: 0x7f0f0006
+            public const int abc_capital_off = 2131689478;
+            
+            // aapt resource value: 0x7f0f0007
+            public const int abc_capital_on = 2131689479;
+            
+            // aapt resource value: 0x7f0f0008
+            public const int abc_menu_alt_shortcut_label = 2131689480;
+            
+            // aapt resource value: 0x7f0f0009
+            public const int abc_menu_ctrl_shortcut_label = 2131689481;
+            
+            // aapt resource value: 0x7f0f000a
+            public const int abc_menu_delete_shortcut_label = 2131689482;
+            
+            // aapt resource value: 0x7f0f000b
+            public const int abc_menu_enter_shortcut_label = 2131689483;
+            
+            // aapt resource value: 0x7f0f000c
+            public const int abc_menu_function_shortcut_label = 2131689484;
+            
+            // aapt resource value: 0x7f0f000d
+            public const int abc_menu_meta_shortcut_label = 2131689485;
+            
+            // aapt resource value: 0x7f0f000e
+            public const int abc_menu_shift_shortcut_label = 2131689486;
+            
+            // aapt resource value: 0x7f0f000f
+            public const int abc_menu_space_shortcut_label = 2131689487;
+            
+            // aapt resource value: 0x7f0f0010
+            public const int abc_menu_sym_shortcut_label = 2131689488;
+            
+            // aapt resource value: 0x7f0f0011
+            public const int abc_prepend_shortcut_label = 2131689489;
+            
+            // aapt resource value: 0x7f0f0013
+            public const int abc_searchview_description_clear = 2131689491;
+            
+            // aapt resource value: 0x7f0f0014
+            public const int abc_searchview_description_query = 2131689492;
+            
+            // aapt resource value: 0x7f0f0015
+            public const int abc_searchview_description_search = 2131689493;
+            
+            // aapt resource value: 0x7f0f0016
+            public const int abc_searchview_description_submit = 2131689494;
+            
+            // aapt resource value: 0x7f0f0017
+            public const int abc_searchview_description_voice = 2131689495;
+            
+            // aapt resource value: 0x7f0f0012
+            public const int abc_search_hint = 2131689490;
+            
+            // aapt resource value: 0x7f0f0018
+            public const int abc_shareactionprovider_share_with = 2131689496;
+            
+            // aapt resource value: 0x7f0f0019
+            public const int abc_shareactionprovider_share_with_application = 2131689497;
+            
+            // aapt resource value: 0x7f0f001a
+            public const int abc_toolbar_collapse_description = 2131689498;
+            
+            // aapt resource value: 0x7f0f001c
+            public const int appbar_scrolling_view_behavior = 2131689500;
+            
+            // aapt resource value: 0x7f0f001b
+            public const int app_name = 2131689499;
+            
+            // aapt resource value: 0x7f0f001d
+            public const int bottom_sheet_behavior = 2131689501;
+            
+            // aapt resource value: 0x7f0f001e
+            public const int character_counter_content_description = 2131689502;
+            
+            // aapt resource value: 0x7f0f001f
+            public const int character_counter_overflowed_content_description = 2131689503;
+            
+            // aapt resource value: 0x7f0f0020
+            public const int character_counter_pattern = 2131689504;
+            
+            // aapt resource value: 0x7f0f0021
+            public const int chip_text = 2131689505;
+            
+            // aapt resource value: 0x7f0f0022
+            public const int clear_text_end_icon_content_description = 2131689506;
+            
+            // aapt resource value: 0x7f0f0023
+            public const int copy_toast_msg = 2131689507;
+            
+            // aapt resource value: 0x7f0f0024
+            public const int error_icon_content_description = 2131689508;
+            
+            // aapt resource value: 0x7f0f0025
+            public const int exposed_dropdown_menu_content_description = 2131689509;
+            
+            // aapt resource value: 0x7f0f0026
+            public const int fab_transformation_scrim_behavior = 2131689510;
+            
+            // aapt resource value: 0x7f0f0027
+            public const int fab_transformation_sheet_behavior = 2131689511;
+            
+            // aapt resource value: 0x7f0f0028
+            public const int fallback_menu_item_copy_link = 2131689512;
+            
+            // aapt resource value: 0x7f0f0029
+            public const int fallback_menu_item_open_in_browser = 2131689513;
+            
+            // aapt resource value: 0x7f0f002a
+            public const int fallback_menu_item_share_link = 2131689514;
+            
+            // aapt resource value: 0x7f0f002b
+            public const int hello = 2131689515;
+            
+            // aapt resource value: 0x7f0f002c
+            public const int hide_bottom_view_on_scroll_behavior = 2131689516;
+            
+            // aapt resource value: 0x7f0f002d
+            public const int icon_content_description = 2131689517;
+            
+            // aapt resource value: 0x7f0f002e
+            public const int item_view_role_description = 2131689518;
+            
+            // aapt resource value: 0x7f0f002f
+            public const int material_slider_range_end = 2131689519;
+            
+            // aapt resource value: 0x7f0f0030
+            public const int material_slider_range_start = 2131689520;
+            
+            // aapt resource value: 0x7f0f0031
+            public const int mtrl_badge_numberless_content_description = 2131689521;
+            
+            // aapt resource value: 0x7f0f0032
+            public const int mtrl_chip_close_icon_content_description = 2131689522;
+            
+            // aapt resource value: 0x7f0f0033
+            public const int mtrl_exceed_max_badge_number_content_description = 2131689523;
+            
+            // aapt resource value: 0x7f0f0034
+            public const int mtrl_exceed_max_badge_number_suffix = 2131689524;
+            
+            // aapt resource value: 0x7f0f0035
+            public const int mtrl_picker_a11y_next_month = 2131689525;
+            
+            // aapt resource value: 0x7f0f0036
+            public const int mtrl_picker_a11y_prev_month = 2131689526;
+            
+            // aapt resource value: 0x7f0f0037
+            public const int mtrl_picker_announce_current_selection = 2131689527;
+            
+            // aapt resource value: 0x7f0f0038
+            public const int mtrl_picker_cancel = 2131689528;
+            
+            // aapt resource value: 0x7f0f0039
+            public const int mtrl_picker_confirm = 2131689529;
+            
+            // aapt resource value: 0x7f0f003a
+            public const int mtrl_picker_date_header_selected = 2131689530;
+            
+            // aapt resource value: 0x7f0f003b
+            public const int mtrl_picker_date_header_title = 2131689531;
+            
+            // aapt resource value: 0x7f0f003c
+            public const int mtrl_picker_date_header_unselected = 2131689532;
+            
+            // aapt resource value: 0x7f0f003d
+            public const int mtrl_picker_day_of_week_column_header = 2131689533;
+            
+            // aapt resource value: 0x7f0f003e
+            public const int mtrl_picker_invalid_format = 2131689534;
+            
+            // aapt resource value: 0x7f0f003f
+            public const int mtrl_picker_invalid_format_example = 2131689535;
+            
+            // aapt resource value: 0x7f0f0040
+            public const int mtrl_picker_invalid_format_use = 2131689536;
+            
+            // aapt resource value: 0x7f0f0041
+            public const int mtrl_picker_invalid_range = 2131689537;
+            
+            // aapt resource value: 0x7f0f0042
+            public const int mtrl_picker_navigate_to_year_description = 2131689538;
+            
+            // aapt resource value: 0x7f0f0043
+            public const int mtrl_picker_out_of_range = 2131689539;
+            
+            // aapt resource value: 0x7f0f0044
+            public const int mtrl_picker_range_header_only_end_selected = 2131689540;
+            
+            // aapt resource value: 0x7f0f0045
+            public const int mtrl_picker_range_header_only_start_selected = 2131689541;
+            
+            // aapt resource value: 0x7f0f0046
+            public const int mtrl_picker_range_header_selected = 2131689542;
+            
+            // aapt resource value: 0x7f0f0047
+            public const int mtrl_picker_range_header_title = 2131689543;
+            
+            // aapt resource value: 0x7f0f0048
+            public const int mtrl_picker_range_header_unselected = 2131689544;
+            
+            // aapt resource value: 0x7f0f0049
+            public const int mtrl_picker_save = 2131689545;
+            
+            // aapt resource value: 0x7f0f004a
+            public const int mtrl_picker_text_input_date_hint = 2131689546;
+            
+            // aapt resource value: 0x7f0f004b
+            public const int mtrl_picker_text_input_date_range_end_hint = 2131689547;
+            
+            // aapt resource value: 0x7f0f004c
+            public const int mtrl_picker_text_input_date_range_start_hint = 2131689548;
+            
+            // aapt resource value: 0x7f0f004d
+            public const int mtrl_picker_text_input_day_abbr = 2131689549;
+            
+            // aapt resource value: 0x7f0f004e
+            public const int mtrl_picker_text_input_month_abbr = 2131689550;
+            
+            // aapt resource value: 0x7f0f004f
+            public const int mtrl_picker_text_input_year_abbr = 2131689551;
+            
+            // aapt resource value: 0x7f0f0050
+            public const int mtrl_picker_toggle_to_calendar_input_mode = 2131689552;
+            
+            // aapt resource value: 0x7f0f0051
+            public const int mtrl_picker_toggle_to_day_selection = 2131689553;
+            
+            // aapt resource value: 0x7f0f0052
+            public const int mtrl_picker_toggle_to_text_input_mode = 2131689554;
+            
+            // aapt resource value: 0x7f0f0053
+            public const int mtrl_picker_toggle_to_year_selection = 2131689555;
+            
+            // aapt resource value: 0x7f0f0054
+            public const int overflow_tab_title = 2131689556;
+            
+            // aapt resource value: 0x7f0f0055
+            public const int page_about_title = 2131689557;
+            
+            // aapt resource value: 0x7f0f0056
+            public const int page_child_title = 2131689558;
+            
+            // aapt resource value: 0x7f0f0057
+            public const int page_female_title = 2131689559;
+            
+            // aapt resource value: 0x7f0f0058
+            public const int page_male_title = 2131689560;
+            
+            // aapt resource value: 0x7f0f0059
+            public const int password_toggle_content_description = 2131689561;
+            
+            // aapt resource value: 0x7f0f005a
+            public const int path_password_eye = 2131689562;
+            
+            // aapt resource value: 0x7f0f005b
+            public const int path_password_eye_mask_strike_through = 2131689563;
+            
+            // aapt resource value: 0x7f0f005c
+            public const int path_password_eye_mask_visible = 2131689564;
+            
+            // aapt resource value: 0x7f0f005d
+            public const int path_password_strike_through = 2131689565;
+            
+            // aapt resource value: 0x7f0f005e
+            public const int search_menu_title = 2131689566;
+            
+            // aapt resource value: 0x7f0f005f
+            public const int status_bar_notification_info_overflow = 2131689567;
+            
+            // aapt resource value: 0x7f0f0060
+            public const int synchronizing = 2131689568;
+            
+            static String() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private String() {
+            }
+        }
+    }
+}
+#pragma warning restore 1591
