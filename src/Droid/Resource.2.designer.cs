@@ -9,6 +9,26 @@ namespace RadiologyMeasurements.Droid {
 	public partial class Resource {
 		
 		/// <summary>
+		/// /// The resource animation descriptor.
+		/// 
+		/// </summary>
+		public class Animation {
+			
+			// aapt resource value: 0x7f010000
+			public const int abc_fade_in = 2130771968;
+			
+			// aapt resource value: 0x7f010001
+			public const int abc_fade_out = 2130771969;
+			
+			static Animation() {
+				Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Animation() {
+			}
+		}
+		
+		/// <summary>
 		/// /// The resource drawable descriptor.
 		/// 
 		/// </summary>
@@ -1602,6 +1622,93 @@ namespace RadiologyMeasurements.Droid {
 			
 			// aapt resource value: 0x7f080162
 			public const int zero_corner_chip = 2131231074;
+			
+			// aapt resource value: 0x7f080163
+			public const int about_dialog_webview = 2131231075;
+			
+			// aapt resource value: 0x7f080164
+			public const int bottomNavigation = 2131231076;
+			
+			// aapt resource value: 0x7f080165
+			public const int categoryImage = 2131231077;
+			
+			// aapt resource value: 0x7f080166
+			public const int categoryTextView = 2131231078;
+			
+			// aapt resource value: 0x7f080167
+			public const int Disclosure = 2131231079;
+			
+			// aapt resource value: 0x7f080168
+			public const int imagemLogoSynchronizationProcessing = 2131231080;
+			
+			// aapt resource value: 0x7f080169
+			public const int imageView = 2131231081;
+			
+			// aapt resource value: 0x7f08016a
+			public const int Label2Txt = 2131231082;
+			
+			// aapt resource value: 0x7f08016b
+			public const int LabelTxt = 2131231083;
+			
+			// aapt resource value: 0x7f08016c
+			public const int leafNameTxt1 = 2131231084;
+			
+			// aapt resource value: 0x7f08016d
+			public const int linearLayout = 2131231085;
+			
+			// aapt resource value: 0x7f08016e
+			public const int linearLayoutSubFragment = 2131231086;
+			
+			// aapt resource value: 0x7f08016f
+			public const int listView = 2131231087;
+			
+			// aapt resource value: 0x7f080170
+			public const int listview_about = 2131231088;
+			
+			// aapt resource value: 0x7f080171
+			public const int lockTxt2 = 2131231089;
+			
+			// aapt resource value: 0x7f080172
+			public const int menu_about = 2131231090;
+			
+			// aapt resource value: 0x7f080173
+			public const int menu_child = 2131231091;
+			
+			// aapt resource value: 0x7f080174
+			public const int menu_female = 2131231092;
+			
+			// aapt resource value: 0x7f080175
+			public const int menu_male = 2131231093;
+			
+			// aapt resource value: 0x7f080176
+			public const int mesure_list_items = 2131231094;
+			
+			// aapt resource value: 0x7f080177
+			public const int photo_view = 2131231095;
+			
+			// aapt resource value: 0x7f080178
+			public const int refernces_list_items = 2131231096;
+			
+			// aapt resource value: 0x7f080179
+			public const int RefTxt = 2131231097;
+			
+			// aapt resource value: 0x7f08017a
+			public const int skipBtn = 2131231098;
+			
+			// aapt resource value: 0x7f08017b
+			public const int sub_fragment = 2131231099;
+			
+			// aapt resource value: 0x7f08017c
+			public const int textViewTitle = 2131231100;
+			
+			// aapt resource value: 0x7f08017d
+			public const int tile = 2131231101;
+			
+			// aapt resource value: 0x7f08017e
+			public const int toolbarr = 2131231102;
+			
+			// aapt resource value: 0x7f08017f
+			public const int txtLoading = 2131231103;
 			
 			static Id() {
 				Android.Runtime.ResourceIdManager.UpdateIdValues();

@@ -412,6 +412,57 @@ namespace RadiologyMeasurements.Droid {
             // aapt resource value: 0x7f0b0086
             public const int Zoom = 2131427462;
             
+            // aapt resource value: 0x7f0b0087
+            public const int activity_home = 2131427463;
+            
+            // aapt resource value: 0x7f0b0088
+            public const int cell_about_profile = 2131427464;
+            
+            // aapt resource value: 0x7f0b0089
+            public const int cell_category_with_image = 2131427465;
+            
+            // aapt resource value: 0x7f0b008a
+            public const int cell_home_with_text_and_icon = 2131427466;
+            
+            // aapt resource value: 0x7f0b008b
+            public const int cell_mesure = 2131427467;
+            
+            // aapt resource value: 0x7f0b008c
+            public const int cell_section = 2131427468;
+            
+            // aapt resource value: 0x7f0b008d
+            public const int fragment_about = 2131427469;
+            
+            // aapt resource value: 0x7f0b008e
+            public const int fragment_mesure = 2131427470;
+            
+            // aapt resource value: 0x7f0b008f
+            public const int fragment_references = 2131427471;
+            
+            // aapt resource value: 0x7f0b0090
+            public const int fragment_static_page = 2131427472;
+            
+            // aapt resource value: 0x7f0b0091
+            public const int homeFragmentLayout = 2131427473;
+            
+            // aapt resource value: 0x7f0b0092
+            public const int item_mesure_image = 2131427474;
+            
+            // aapt resource value: 0x7f0b0093
+            public const int item_mesure_normal = 2131427475;
+            
+            // aapt resource value: 0x7f0b0094
+            public const int item_mesure_titre = 2131427476;
+            
+            // aapt resource value: 0x7f0b0095
+            public const int item_mesure_verbatim = 2131427477;
+            
+            // aapt resource value: 0x7f0b0096
+            public const int synchronization_processing = 2131427478;
+            
+            // aapt resource value: 0x7f0b0097
+            public const int ZoomPage = 2131427479;
+            
             static Layout() {
                 global::Android.Runtime.ResourceIdManager.UpdateIdValues();
             }
@@ -427,6 +478,12 @@ namespace RadiologyMeasurements.Droid {
             
             // aapt resource value: 0x7f0c0001
             public const int toolbarMenu = 2131492865;
+            
+            // aapt resource value: 0x7f0c0002
+            public const int measure_fragment_menu = 2131492866;
+            
+            // aapt resource value: 0x7f0c0003
+            public const int menu_fragment = 2131492867;
             
             static Menu() {
                 global::Android.Runtime.ResourceIdManager.UpdateIdValues();

@@ -10,9 +10,7 @@ using Plugin.CurrentActivity;
 using RadiologyMeasurements.Droid.Helpers;
 using RadiologyMeasurements.Droid.Pages.Synchronization;
 using RadiologyMeasurements.Helpers;
-using RadiologyMeasurements.Services;
 using RadiologyMeasurements.Service;
-using RadiologyMeasurements.DataServices;
 using RadiologyMeasurements.ViewModels;
 
 namespace RadiologyMeasurements.Droid

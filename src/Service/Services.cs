@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
-using RadiologyMeasurements.Droid.Renderers;
 using Xamarin.Essentials;
 using RadiologyMeasurements.Settings;
 using System.Threading;

@@ -4,7 +4,7 @@ using RadiologyMeasurements.Helpers;
 using System.Threading.Tasks;
 using RadiologyMeasurements.Models;
 using System.Linq;
-using RadiologyMeasurements.Views;
+using Xamarin.Forms;
 
 namespace RadiologyMeasurements.ViewModels
 {

@@ -4,7 +4,6 @@ using RadiologyMeasurements.Droid.Helpers;
 using RadiologyMeasurements.Helpers;
 using RadiologyMeasurements.Models;
 using RadiologyMeasurements.Service;
-using RadiologyMeasurements.Views;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,6 +13,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
+using Command = Xamarin.Forms.Command;
 
 namespace RadiologyMeasurements.ViewModels
 {
@@ -264,7 +264,7 @@ namespace RadiologyMeasurements.ViewModels
             var filenameToDownload = images.Where(x => toDownload.Contains(x.Filename)).Select(x => x.Filename).ToList();
             // Duplicates in the source list can still yield repeated entries with the same file
             // name here.
-            var imagesTmp = images.Where(x => filenameToDownload.Contains(x.Filename)).Select(x => new Image(x.Filename, x.MD5)).ToList();
+            var imagesTmp = images.Where(x => filenameToDownload.Contains(x.Filename)).Select(x => new Image(x.Filename, x.MD5)).ToList<IImage>();
             return imagesTmp;
         }
 

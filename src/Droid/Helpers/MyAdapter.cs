@@ -6,7 +6,6 @@ using Android.Graphics;
 using Android.Views;
 using Android.Widget;
 using RadiologyMeasurements.Models;
-using RadiologyMeasurements.Services;
 using RadiologyMeasurements.ViewModels;
 
 namespace RadiologyMeasurements.Droid.Helpers

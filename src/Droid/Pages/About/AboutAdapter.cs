@@ -8,6 +8,7 @@ using Android.Text.Method;
 using RadiologyMeasurements.Service;
 using RadiologyMeasurements.ViewModels;
 using RadiologyMeasurements.Helpers;
+using RadiologyMeasurements.Models.Enumerations;
 
 namespace RadiologyMeasurements.Droid.Pages.About {
     /// <summary>

@@ -22,7 +22,6 @@ using RadiologyMeasurements.Helpers;
 using RadiologyMeasurements.Service;
 using RadiologyMeasurements.Settings;
 using AndroidX.AppCompat.App;
-using RadiologyMeasurements.Droid.Pages.Measurements;
 using System.Linq;
 
 namespace RadiologyMeasurements.Droid.Pages.About {
@@ -140,14 +139,14 @@ namespace RadiologyMeasurements.Droid.Pages.About {
 
                 // The bottom navigation belongs to the activity layout, so it is searched from the
                 // root view, not the fragment view.
-                BottomNavigationView menu = View.RootView.FindViewById<BottomNavigationView> (Resource.Id.navigation);
+                BottomNavigationView menu = View.RootView.FindViewById<BottomNavigationView> (Resource.Id.bottomNavigation);
                 if (menu == null) {
                     return;
                 }
-                var menuItem1 = menu.FindViewById<BottomNavigationItemView>(Resource.Id.navigation_menu_homme);
-                var menuItem2 = menu.FindViewById<BottomNavigationItemView>(Resource.Id.navigation_menu_femme);
-                var menuItem3 = menu.FindViewById<BottomNavigationItemView>(Resource.Id.navigation_menu_enfant);
-                var menuItem4 = menu.FindViewById<BottomNavigationItemView>(Resource.Id.navigation_menu_about);
+                var menuItem1 = menu.FindViewById<BottomNavigationItemView>(Resource.Id.menu_male);
+                var menuItem2 = menu.FindViewById<BottomNavigationItemView>(Resource.Id.menu_female);
+                var menuItem3 = menu.FindViewById<BottomNavigationItemView>(Resource.Id.menu_child);
+                var menuItem4 = menu.FindViewById<BottomNavigationItemView>(Resource.Id.menu_about);
                 menuItem1.SetTitle(TranslationService.t("HOMME"));
                 menuItem2.SetTitle(TranslationService.t("FEMME"));
                 menuItem3.SetTitle(TranslationService.t("ENFANT"));

@@ -372,7 +372,7 @@ namespace RadiologyMeasurements.Droid.Pages.Home
         public void BrowseCategoriesViewModel(long? categoryId, string categoryMenu)
         {
 
-            ViewModel = new BrowseCategoriesViewModel(ParentCategoryId: CategoryId, Male: this.Male, Female: this.Female, Child: this.Child);
+            ViewModel = new BrowseCategoriesViewModel(CategoryId, this.Male, this.Female, this.Child);
             ViewModel.ShowLockedOnSearch = this.UnlockAllData; //If the user has already made the In-App purchase, then show the locked results for search and Categories
            
             ViewModel.PropertyChanged += ViewModel_PropertyChanged;

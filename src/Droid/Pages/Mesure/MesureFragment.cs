@@ -8,7 +8,6 @@ using Android.Views;
 using Android.Widget;
 using Android.Content.Res;
 using RadiologyMeasurements.Droid.Pages.Zoom;
-using RadiologyMeasurements.Zoomage;
 using Android.Graphics;
 using System.ComponentModel;
 using AndroidX.Fragment.App;
@@ -19,7 +18,6 @@ using RadiologyMeasurements.Droid.Pages.References;
 using RadiologyMeasurements.Models;
 using RadiologyMeasurements.Droid.Pages.Mesure.Misc;
 using RadiologyMeasurements.Droid.Helpers;
-using RadiologyMeasurements.Common;
 using System.IO;
 using RadiologyMeasurements.ViewModels;
 using RadiologyMeasurements.Droid.Pages.Synchronization;
@@ -288,7 +286,7 @@ namespace RadiologyMeasurements.Droid.Pages.Mesure
 			// The activity title is blanked and the text goes into the layout's own title view
 			// instead.
 			Activity.Title = "";
-            TextView titleView = Activity.FindViewById<TextView > (Resource.Id.title);
+            TextView titleView = Activity.FindViewById<TextView > (Resource.Id.textViewTitle);
             titleView.Text = title;
         }
 

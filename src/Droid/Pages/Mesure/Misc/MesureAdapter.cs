@@ -65,7 +65,7 @@ namespace RadiologyMeasurements.Droid.Pages.Mesure.Misc
                 view.Enabled = false;
                 return view;
             }
-            else if (item.Type == ItemType.Normal)
+            else if (item.Type == ItemType.Texte)
             {
                 if (view == null)
                     view = context.LayoutInflater.Inflate(Resource.Layout.item_mesure_normal, null);
