@@ -125,6 +125,17 @@ namespace StandIn
         /// </summary>
         void Do(Action action) => looper.Send(_ => action(), null);
 
+        /// <summary>
+        /// A user's command: the toast and the intents handed over before it are gone.
+        /// </summary>
+        void Command(Action action) => Do(() =>
+        {
+            toast = null;
+            lock (handedOver)
+                handedOver.Clear();
+            action();
+        });
+
         internal void ShowToast(string text) => toast = text;
 
         internal void ShowDialog(Dialog dialog) => dialogs.Add(dialog);
@@ -239,9 +250,9 @@ namespace StandIn
                     yield return shown;
         }
 
-        public void Tap(string id) => Do(() => Find(IdOf("Id", id)).PerformClick());
+        public void Tap(string id) => Command(() => Find(IdOf("Id", id)).PerformClick());
 
-        public void Item(string listId, int position) => Do(() =>
+        public void Item(string listId, int position) => Command(() =>
         {
             var list = (ListView)Find(IdOf("Id", listId));
             if (position < 0 || position >= list.ChildCount)
@@ -249,16 +260,16 @@ namespace StandIn
             list.PerformItemClick(position);
         });
 
-        public void Type(string id, string text) => Do(() => ((SearchView)Find(IdOf("Id", id))).SetQuery(text, false));
+        public void Type(string id, string text) => Command(() => ((SearchView)Find(IdOf("Id", id))).SetQuery(text, false));
 
-        public void Nav(string id) => Do(() =>
+        public void Nav(string id) => Command(() =>
         {
             var item = (BottomNavigationItemView)Find(IdOf("Id", id));
             var navigation = Shown(Top.Content).OfType<BottomNavigationView>().First(n => n.Items.Contains(item));
             navigation.Select(item);
         });
 
-        public void Menu(string title) => Do(() =>
+        public void Menu(string title) => Command(() =>
         {
             var item = OptionsMenu(Top).FirstOrDefault(i => i.Title == title) ?? throw new ArgumentException($"no menu item {title}");
             foreach (var fragment in ((FragmentActivity)Top).SupportFragmentManager.Added.Where(f => f.HasOptionsMenu).ToList())
@@ -266,14 +277,14 @@ namespace StandIn
                     break;
         });
 
-        public void Choose(int position) => Do(() =>
+        public void Choose(int position) => Command(() =>
         {
             var dialog = dialogs.LastOrDefault(d => d.Items != null) ?? throw new InvalidOperationException("no dialog with a list is open");
             dialog.CheckedItem = position;
             dialog.ItemHandler?.Invoke(dialog, new DialogClickEventArgs(position));
         });
 
-        public void Button(string text) => Do(() =>
+        public void Button(string text) => Command(() =>
         {
             var dialog = dialogs.LastOrDefault() ?? throw new InvalidOperationException("no dialog is open");
             var button = dialog.Buttons.FirstOrDefault(b => b.Text == text);
@@ -287,7 +298,7 @@ namespace StandIn
         /// Cancels a cancelable dialog, else pops the fragment back stack, else finishes the
         /// activity.
         /// </summary>
-        public void Back() => Do(() =>
+        public void Back() => Command(() =>
         {
             if (dialogs.Count > 0)
             {
