@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.ComponentModel;
 using Stopwatch = System.Diagnostics.Stopwatch;
 using DiagnosticListener = System.Diagnostics.DiagnosticListener;
 using System.IO;
@@ -414,6 +415,7 @@ namespace StandIn
             readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
             readonly Thread thread;
             volatile bool running;
+            int operations;
 
             public event Action<Exception> Crashed;
 
@@ -425,7 +427,27 @@ namespace StandIn
 
             public bool OnThread => Thread.CurrentThread == thread;
 
-            public bool Idle => queue.Count == 0 && !running;
+            public bool Idle => queue.Count == 0 && !running && Volatile.Read(ref operations) == 0;
+
+            /// <summary>
+            /// Async operations started on this thread (a WebClient's download, a BackgroundWorker)
+            /// count as work in progress until their completion is posted. Async void methods also
+            /// report here, but not all of them end, so they do not count.
+            /// </summary>
+            public override void OperationStarted()
+            {
+                if (FromAsyncOperation())
+                    Interlocked.Increment(ref operations);
+            }
+
+            public override void OperationCompleted()
+            {
+                if (FromAsyncOperation())
+                    Interlocked.Decrement(ref operations);
+            }
+
+            static bool FromAsyncOperation() =>
+                new System.Diagnostics.StackTrace(2, false).GetFrames().Take(3).Any(f => f.GetMethod()?.DeclaringType?.Name is nameof(AsyncOperation) or nameof(AsyncOperationManager));
 
             void Loop()
             {
