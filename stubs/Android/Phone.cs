@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.ComponentModel;
 using Stopwatch = System.Diagnostics.Stopwatch;
 using DiagnosticListener = System.Diagnostics.DiagnosticListener;
 using System.IO;
@@ -217,16 +216,20 @@ namespace StandIn
         }
 
         /// <summary>
-        /// Waits until the UI thread has nothing queued and no HTTP request is in flight, for a
-        /// quarter of a second on end, or until maxSeconds have passed.
+        /// Waits until the UI thread has nothing queued, no HTTP request is in flight and the
+        /// thread pool, where downloads read and write, has had nothing to do, for a quarter of a
+        /// second on end, or until maxSeconds have passed.
         /// </summary>
         public void WaitIdle(double maxSeconds = 10)
         {
             var clock = Stopwatch.StartNew();
             var quietSince = TimeSpan.Zero;
+            long completed = -1;
             while (clock.Elapsed.TotalSeconds < maxSeconds)
             {
-                if (!looper.Idle || http.InFlight > 0)
+                var busy = !looper.Idle || http.InFlight > 0 || ThreadPool.PendingWorkItemCount > 0 || ThreadPool.CompletedWorkItemCount != completed;
+                completed = ThreadPool.CompletedWorkItemCount;
+                if (busy)
                     quietSince = clock.Elapsed;
                 else if (clock.Elapsed - quietSince > TimeSpan.FromMilliseconds(250))
                     return;
@@ -415,7 +418,6 @@ namespace StandIn
             readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
             readonly Thread thread;
             volatile bool running;
-            int operations;
 
             public event Action<Exception> Crashed;
 
@@ -427,27 +429,7 @@ namespace StandIn
 
             public bool OnThread => Thread.CurrentThread == thread;
 
-            public bool Idle => queue.Count == 0 && !running && Volatile.Read(ref operations) == 0;
-
-            /// <summary>
-            /// Async operations started on this thread (a WebClient's download, a BackgroundWorker)
-            /// count as work in progress until their completion is posted. Async void methods also
-            /// report here, but not all of them end, so they do not count.
-            /// </summary>
-            public override void OperationStarted()
-            {
-                if (FromAsyncOperation())
-                    Interlocked.Increment(ref operations);
-            }
-
-            public override void OperationCompleted()
-            {
-                if (FromAsyncOperation())
-                    Interlocked.Decrement(ref operations);
-            }
-
-            static bool FromAsyncOperation() =>
-                new System.Diagnostics.StackTrace(2, false).GetFrames().Take(3).Any(f => f.GetMethod()?.DeclaringType?.Name is nameof(AsyncOperation) or nameof(AsyncOperationManager));
+            public bool Idle => queue.Count == 0 && !running;
 
             void Loop()
             {
