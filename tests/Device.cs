@@ -50,12 +50,24 @@ namespace RadiologyMeasurements.Tests
         }
 
         /// <summary>
-        /// Boots the app and returns the screen once it is idle: home, after a working sync.
+        /// Boots the app and returns the home screen, after a working sync.
         /// </summary>
         public string Home()
         {
             Launch();
-            return Idle();
+            return Until("== HomeActivity ==");
+        }
+
+        /// <summary>
+        /// The screen once the app is idle and shows the text, or after 15 seconds.
+        /// </summary>
+        public string Until(string text)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            var screen = Idle();
+            while (!screen.Contains(text) && clock.Elapsed.TotalSeconds < 15)
+                screen = Idle();
+            return screen;
         }
 
         /// <summary>

@@ -23,7 +23,8 @@ namespace RadiologyMeasurements.Tests
             device.Home();
             File.Delete(Path.Combine(device.Images, "patella.png"));
 
-            var page = OpenPatellarHeight(device);
+            OpenPatellarHeight(device);
+            var page = device.Until("[3] imageView: image 80x40");
             Assert.Contains("textViewTitle: Patellar height", page);
             Assert.Contains("  [0] text: Definition\n" +
                 "  [1] text: Patellar tendon length over patellar length. / Normal: 0.8 to 1.2\n" +

@@ -22,8 +22,7 @@ namespace RadiologyMeasurements.Tests
             Assert.Contains("txtLoading: Downloading data, please wait...", sync);
             Assert.DoesNotContain("skipBtn", sync);
 
-            var home = device.Idle();
-            Assert.Contains("== HomeActivity ==", home);
+            var home = device.Until("== HomeActivity ==");
             Assert.Contains("textViewTitle: Male", home);
             Assert.Contains("[0] categoryImage: image 40x30 | categoryTextView: Knee", home);
             Assert.Contains("categoryTextView: Shoulder | lockTxt2: \\uF023", home);
@@ -49,7 +48,7 @@ namespace RadiologyMeasurements.Tests
             var sync = device.Launch();
             Assert.Contains("txtLoading: Searching for updates", sync);
             Assert.Contains("skipBtn: [Skip]", sync);
-            Assert.Contains("categoryTextView: Kept", device.Idle());
+            Assert.Contains("categoryTextView: Kept", device.Until("== HomeActivity =="));
 
             device.Server.Execute("INSERT INTO version VALUES (2)");
             var home = device.Home();
@@ -66,7 +65,8 @@ namespace RadiologyMeasurements.Tests
             device.Server.Execute("INSERT INTO version VALUES (2); UPDATE category SET name = 'New' WHERE name = 'Knee'");
 
             Assert.Contains("skipBtn: [Skip]", device.Launch());
-            var home = device.Do(p => p.Tap("skipBtn"));
+            device.Phone.Tap("skipBtn");
+            var home = device.Until("== HomeActivity ==");
             Assert.Contains("== HomeActivity ==", home);
             Assert.Contains("categoryTextView: Knee", home);
         }
@@ -76,13 +76,15 @@ namespace RadiologyMeasurements.Tests
         {
             using var device = new Device(serverUp: false);
 
-            var screen = device.Home();
+            device.Launch();
+            var screen = device.Until("Check your network");
             Assert.Contains("dialog:  Check your network", screen);
             Assert.Contains("[Retry]", screen);
             Assert.Contains("== SynchronizationActivity ==", device.Do(p => p.Back()));
 
             device.StartServer();
-            var home = device.Do(p => p.Button("Retry"));
+            device.Phone.Button("Retry");
+            var home = device.Until("== HomeActivity ==");
             Assert.DoesNotContain("dialog", home);
             Assert.Contains("categoryTextView: Knee", home);
         }

@@ -216,22 +216,19 @@ namespace StandIn
         }
 
         /// <summary>
-        /// Waits until the UI thread has nothing queued, no HTTP request is in flight and the
-        /// thread pool, where downloads read and write, has had nothing to do, for a quarter of a
-        /// second on end, or until maxSeconds have passed.
+        /// Waits until the UI thread has had nothing to run for a quarter of a second on end and no
+        /// HTTP request has been in flight for a second (a response's body is read after its
+        /// headers), or until maxSeconds have passed.
         /// </summary>
         public void WaitIdle(double maxSeconds = 10)
         {
             var clock = Stopwatch.StartNew();
             var quietSince = TimeSpan.Zero;
-            long completed = -1;
             while (clock.Elapsed.TotalSeconds < maxSeconds)
             {
-                var busy = !looper.Idle || http.InFlight > 0 || ThreadPool.PendingWorkItemCount > 0 || ThreadPool.CompletedWorkItemCount != completed;
-                completed = ThreadPool.CompletedWorkItemCount;
-                if (busy)
+                if (!looper.Idle || http.InFlight > 0)
                     quietSince = clock.Elapsed;
-                else if (clock.Elapsed - quietSince > TimeSpan.FromMilliseconds(250))
+                else if (clock.Elapsed - quietSince > TimeSpan.FromMilliseconds(250) && http.QuietFor > TimeSpan.FromSeconds(1))
                     return;
                 Thread.Sleep(10);
             }
@@ -500,7 +497,9 @@ namespace StandIn
         /// </summary>
         sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
         {
+            readonly Stopwatch clock = Stopwatch.StartNew();
             int inFlight;
+            long lastEvent = long.MinValue / 2;
 
             public HttpWatch()
             {
@@ -515,12 +514,18 @@ namespace StandIn
                     listener.Subscribe(this, name => name.StartsWith("System.Net.Http.HttpRequestOut"));
             }
 
+            /// <summary>
+            /// The time since a request last started or stopped.
+            /// </summary>
+            public TimeSpan QuietFor => clock.Elapsed - TimeSpan.FromTicks(Volatile.Read(ref lastEvent));
+
             public void OnNext(KeyValuePair<string, object> value)
             {
                 if (value.Key.EndsWith(".Start"))
                     Interlocked.Increment(ref inFlight);
                 else if (value.Key.EndsWith(".Stop"))
                     Interlocked.Decrement(ref inFlight);
+                Volatile.Write(ref lastEvent, clock.Elapsed.Ticks);
             }
 
             public void OnCompleted()
