@@ -14,10 +14,7 @@ namespace Java.Lang
 
         public Object(IntPtr handle, JniHandleOwnership transfer)
         {
-            Handle = handle;
         }
-
-        public IntPtr Handle { get; }
 
         public Class Class => new Class(GetType());
 

@@ -94,13 +94,11 @@ namespace Plugin.InAppBilling
     public enum ItemType
     {
         InAppPurchase,
-        Subscription,
     }
 
     public enum PurchaseState
     {
         Purchased,
-        Pending,
     }
 
     public enum PurchaseError
@@ -301,12 +299,9 @@ namespace Xamarin.Forms
 {
     public static class Forms
     {
-        public static bool IsInitialized { get; private set; }
-
         public static void Init(Context activity, Bundle bundle)
         {
             Device.SetIdiom(TargetIdiom.Phone);
-            IsInitialized = true;
         }
     }
 }

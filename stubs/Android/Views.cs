@@ -171,8 +171,6 @@ namespace Android.Views
 
     public interface IMenu : IJavaObject
     {
-        int Size();
-        IMenuItem GetItem(int index);
         IMenuItem Add(int groupId, int itemId, int order, string title);
     }
 
@@ -186,10 +184,6 @@ namespace Android.Views
     class Menu : Java.Lang.Object, IMenu
     {
         internal readonly List<MenuItem> Items = new List<MenuItem>();
-
-        public int Size() => Items.Count;
-
-        public IMenuItem GetItem(int index) => Items[index];
 
         public IMenuItem Add(int groupId, int itemId, int order, string title)
         {
@@ -241,7 +235,6 @@ namespace Android.Views.InputMethods
     public enum HideSoftInputFlags
     {
         None = 0,
-        ImplicitOnly = 1,
     }
 
     public class InputMethodManager : Java.Lang.Object

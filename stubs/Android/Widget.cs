@@ -329,9 +329,7 @@ namespace Google.Android.Material.BottomNavigation
     public static class LabelVisibilityMode
     {
         public const int LabelVisibilityAuto = -1;
-        public const int LabelVisibilitySelected = 0;
         public const int LabelVisibilityLabeled = 1;
-        public const int LabelVisibilityUnlabeled = 2;
     }
 
     /// <summary>
