@@ -1,5 +1,8 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
+using RadiologyMeasurements.Models;
 using RadiologyMeasurements.Service;
 using Xunit;
 
@@ -60,6 +63,17 @@ namespace RadiologyMeasurements.Tests
             Assert.Equal(7, await store.GetVersionRevision(path));
             Device.Query(path, "DELETE FROM version");
             Assert.Null(await store.GetVersionRevision(path));
+        }
+
+        [Fact]
+        public void AnImageIsListedOnceByNameAndMd5WithoutTheBackendPrefix()
+        {
+            var images = new List<IImage>();
+            store.AddToListIfNotAlreadyPresent(images, App.BackendUrl + "/uploaded/knee.png", "a1");
+            store.AddToListIfNotAlreadyPresent(images, "knee.png", "a1");
+            store.AddToListIfNotAlreadyPresent(images, "knee.png", "b2");
+            store.AddToListIfNotAlreadyPresent(images, "hip.png", "");
+            Assert.Equal(new[] { "knee.png a1", "knee.png b2" }, images.Select(i => i.Filename + " " + i.MD5));
         }
     }
 }
