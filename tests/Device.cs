@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using Backend;
 using StandIn;
 using Xunit;
@@ -16,14 +14,10 @@ namespace RadiologyMeasurements.Tests
     /// </summary>
     sealed class Device : IDisposable
     {
-        readonly int port;
+        readonly int port = ContentServer.FreePort();
 
         public Device(bool serverUp = true)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
             Environment.SetEnvironmentVariable("BACKEND_URL", $"http://127.0.0.1:{port}");
             Plugin.InAppBilling.CrossInAppBilling.Owned.Clear();
             if (serverUp)

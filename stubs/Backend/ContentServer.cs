@@ -26,20 +26,25 @@ namespace Backend
         {
             DatabasePath = Path.Combine(Path.GetTempPath(), $"content-{Guid.NewGuid()}.sqlite");
             Execute(File.ReadAllText(Path.Combine(folder, "seed.sql")));
-            if (port == 0)
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-            }
-            Url = $"http://127.0.0.1:{port}";
+            Url = $"http://127.0.0.1:{(port == 0 ? FreePort() : port)}";
             listener.Prefixes.Add(Url + "/");
             listener.Start();
             Task.Run(Serve);
         }
 
         public string Url { get; }
+
+        /// <summary>
+        /// A port of 127.0.0.1 that nothing listens on now.
+        /// </summary>
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
 
         public string DatabasePath { get; }
 
