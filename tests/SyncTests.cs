@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using RadiologyMeasurements.Helpers;
 using Xunit;
 
@@ -34,6 +35,22 @@ namespace RadiologyMeasurements.Tests
             foreach (var image in new[] { "knee.png", "cuff.png", "patella.png" })
                 Assert.Equal(Device.Query(database, $"SELECT md5 FROM category WHERE picture = '{image}' UNION SELECT md5 FROM measureitem WHERE data = '{image}'"),
                     MD5Helper.CalculateMD5(File.ReadAllBytes(Path.Combine(device.Images, image))));
+        }
+
+        [Fact]
+        public void ImagesFailingTheirMd5AreLeftOutOnceAndTheSyncStillOpensHome()
+        {
+            using var device = new Device();
+            device.Server.Execute("UPDATE category SET md5 = 'wrong'");
+
+            var home = device.Home();
+            Assert.Contains("[0] categoryImage: no image | categoryTextView: Knee", home);
+            Assert.False(File.Exists(Path.Combine(device.Images, "knee.png")));
+            // The scan that follows still fetches the measure images, and asks no more after them.
+            Assert.True(File.Exists(Path.Combine(device.Images, "patella.png")));
+            var requests = device.Server.Requests;
+            Thread.Sleep(1000);
+            Assert.Equal(requests, device.Server.Requests);
         }
 
         [Fact]

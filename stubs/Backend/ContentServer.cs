@@ -8,6 +8,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Data.Sqlite;
 
@@ -53,6 +54,13 @@ namespace Backend
         /// </summary>
         public TimeSpan Delay { get; set; }
 
+        int requests;
+
+        /// <summary>
+        /// How many requests the server has taken so far.
+        /// </summary>
+        public int Requests => Volatile.Read(ref requests);
+
         /// <summary>
         /// Runs SQL on the served database, e.g. to publish a new revision.
         /// </summary>
@@ -85,6 +93,7 @@ namespace Backend
         async Task Answer(HttpListenerContext context)
         {
             var response = context.Response;
+            Interlocked.Increment(ref requests);
             try
             {
                 await Task.Delay(Delay);

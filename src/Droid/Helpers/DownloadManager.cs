@@ -26,9 +26,9 @@ namespace RadiologyMeasurements.Droid.Helpers
         }
 
         /// <summary>
-        /// A bag has no order; removal takes an arbitrary item, not necessarily the given one.
+        /// The downloads in flight, each removed by itself when it ends.
         /// </summary>
-        public ConcurrentBag<FileToDownload> Queue { get; private set; } = new ConcurrentBag<FileToDownload>();
+        public ConcurrentDictionary<FileToDownload, bool> Queue { get; private set; } = new ConcurrentDictionary<FileToDownload, bool>();
         private DownloadManager()
         {
 
@@ -36,13 +36,12 @@ namespace RadiologyMeasurements.Droid.Helpers
 
         private void EnQueue(FileToDownload fileToDownload)
         {
-            Queue.Add(fileToDownload);
+            Queue.TryAdd(fileToDownload, true);
         }
 
         private void Unqueue(FileToDownload fileToDownload)
         {
-            // Takes any item from the bag; the argument only receives the removed element.
-            Queue.TryTake(out fileToDownload);
+            Queue.TryRemove(fileToDownload, out _);
         }
 
         /// <summary>
@@ -50,7 +49,7 @@ namespace RadiologyMeasurements.Droid.Helpers
         /// </summary>
         public void CancelAll()
         {
-            foreach (var file in Queue)
+            foreach (var file in Queue.Keys)
             {
                 file.Cancel();
             }
@@ -70,9 +69,12 @@ namespace RadiologyMeasurements.Droid.Helpers
             var tcs = new TaskCompletionSource<bool>();
             var webClient = new WebClient();
             // Cancelling the file's token aborts the underlying WebClient request.
-            filetoDownload.Token.Register(() => webClient.CancelAsync());
+            var registration = filetoDownload.Token.Register(() => webClient.CancelAsync());
             webClient.DownloadDataCompleted += (s, e) =>
             {
+                // The request has ended, whatever its outcome: the client and the registration go.
+                registration.Dispose();
+                webClient.Dispose();
                 // A cancelled download neither completes the task nor notifies listeners.
                 if (e.Cancelled) return;
                 if (e.Error != null)
@@ -105,9 +107,10 @@ namespace RadiologyMeasurements.Droid.Helpers
                     filetoDownload.NotifyPropertyChanged(DownloadFileStatus.COMPLETED);
                     return;
                 }
-                // On checksum mismatch the file leaves the queue but no status event is raised.
+                // On checksum mismatch the file leaves the queue as failed.
                 tcs.SetResult(false);
                 Unqueue(filetoDownload);
+                filetoDownload.NotifyPropertyChanged(DownloadFileStatus.FAILED);
             };
             var uri = new Uri(url);
             webClient.DownloadDataAsync(uri, filetoDownload.Token);

@@ -13,6 +13,12 @@ namespace RadiologyMeasurements.Droid.Helpers
     public class DownloadManagerHelper
     {
         /// <summary>
+        /// Files whose download failed in this run; the full scan leaves them out, so a file that
+        /// keeps failing is not fetched again and again.
+        /// </summary>
+        static readonly ConcurrentBag<string> failedFiles = new ConcurrentBag<string>();
+
+        /// <summary>
         /// The returned task is never completed by this method, so awaiting it would not return.
         /// </summary>
         internal static Task<bool> DownloadAllImages(List<IImage> toDownload, bool addBaseUrl = false)
@@ -40,7 +46,7 @@ namespace RadiologyMeasurements.Droid.Helpers
 
             queueCount = manager.Queue.Count;
             // An empty queue after topping up means nothing remains; the helper announces it and
-            // restarts a full scan for missing images.
+            // restarts a full scan for missing images that have not failed.
             if (queueCount == 0)
             {
                 NotifierHelper.Post(NotifierHelper.POST_EMPTY_QUEUE, "");
@@ -53,9 +59,11 @@ namespace RadiologyMeasurements.Droid.Helpers
             {
                 return;
             }
-            // Two callers can pass the count check together, so TryPop may fail and leave item
-            // null.
-            stack.TryPop(out IImage item);
+            // Two callers can pass the count check together, so the one whose TryPop fails stops.
+            if (!stack.TryPop(out IImage item))
+            {
+                return;
+            }
 
             DownloadManager manager = DownloadManager.Instance;
 
@@ -72,6 +80,10 @@ namespace RadiologyMeasurements.Droid.Helpers
                 if (f.Status == DownloadManager.DownloadFileStatus.COMPLETED)
                 {
                     NotifierHelper.Post(NotifierHelper.POST_IMAGE_COMPLETED, f.Filename);
+                }
+                else if (f.Status == DownloadManager.DownloadFileStatus.FAILED)
+                {
+                    failedFiles.Add(f.Filename);
                 }
                 QueueMaxFiles(stack);
             };
@@ -113,7 +125,7 @@ namespace RadiologyMeasurements.Droid.Helpers
 
         /// <summary>
         /// Lists server images whose filenames are not already present in the Images folder; blank
-        /// filenames are skipped.
+        /// filenames and files that failed in this run are skipped.
         /// </summary>
         private async static Task<List<IImage>> GetAllImageToDownload()
         {
@@ -124,6 +136,7 @@ namespace RadiologyMeasurements.Droid.Helpers
                 .Where(x => !string.IsNullOrWhiteSpace(x.Filename))
                 .Select(x => x.Filename)
                 .Except(downloadedImages)
+                .Except(failedFiles)
                 .ToList();
             var filenameToDownload = allImages.Where(x => toDownload.Contains(x.Filename)).ToList();
             // Copies only filename and checksum into new Image objects for the download queue.
