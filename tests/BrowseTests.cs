@@ -27,6 +27,20 @@ namespace RadiologyMeasurements.Tests
         }
 
         [Fact]
+        public void TheRootListsACategoryWithoutPictureAndOpensAMeasureWithoutCategory()
+        {
+            using var device = new Device();
+            device.Server.Execute("UPDATE category SET picture = NULL WHERE name = 'Knee';" +
+                "INSERT INTO measure VALUES (9, 'Q angle', 'Angle Q', 'Quadriceps', 'Quadriceps', NULL, 9, 1, 1, 1, 1, 0, 'q angle', 'angle q')");
+
+            var home = device.Home();
+            Assert.Contains("[0] categoryTextView: Knee", home);
+            Assert.Contains("[2] categoryImage: image 36x24 | categoryTextView: Shoulder", home);
+            Assert.Contains("[3] LabelTxt: Q angle | Label2Txt: Quadriceps", home);
+            Assert.Contains("textViewTitle: Q angle", device.Do(p => p.Item("listView", 3)));
+        }
+
+        [Fact]
         public void ACardCategoryShowsEachChildAsASectionFollowedByItsMeasures()
         {
             using var device = new Device();

@@ -579,9 +579,8 @@ namespace RadiologyMeasurements.Service
 			item.Name = GetString(reader, GetLocalizedColumnName("name"));
 			item.NameEn = GetString(reader, "name");
 			item.NameFr = GetString(reader, "name_fr");
-			// The picture is cast directly, so a category with a NULL picture throws during the
-			// read.
-			item.Image = (string)reader["picture"];
+			// A category with a NULL picture has no image.
+			item.Image = GetString(reader, "picture");
 			item.Description = GetString(reader, GetLocalizedColumnName("description"));
 			item.Locked = GetBool(reader, "is_payed");
 			item.Man = GetBool(reader, "is_man");
@@ -607,9 +606,8 @@ namespace RadiologyMeasurements.Service
 			item.Child = GetBool(reader, "is_children");
 			item.Enable = GetBool(reader, GetLocalizedColumnName("enable"));
 			item.Leaf = true;
-			// GetLong throws on a NULL category, so measures with no category cannot be read even
-			// though GetMeasuresAsync can select them.
-			item.Parent = GetLong(reader, "category");
+			// A measure with no category, as GetMeasuresAsync selects for the root, has no parent.
+			item.Parent = GetNLong(reader, "category");
 
 			return item;
 		}

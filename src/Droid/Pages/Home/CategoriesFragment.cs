@@ -120,13 +120,14 @@ namespace RadiologyMeasurements.Droid.Pages.Home
             RefViewModel = new ReferenceViewModel(ProcedureId: CategoryId, Male: this.Male, Female: this.Female, Child: this.Child);
             RefViewModel.PropertyChanged += delegate (object sender, PropertyChangedEventArgs e)
             {
+                // The references can arrive after this view was destroyed or the activity left.
                 if (e.PropertyName == "HasRef")
                 {
-                    Activity.RunOnUiThread(() =>
+                    Activity?.RunOnUiThread(() =>
                     {
-                        if (RefViewModel.HasRef)
+                        if (RefViewModel?.HasRef == true)
                         {
-                            Activity.InvalidateOptionsMenu();
+                            Activity?.InvalidateOptionsMenu();
                         }
                     });
                 }
@@ -223,7 +224,8 @@ namespace RadiologyMeasurements.Droid.Pages.Home
             else
             {
                 var measure = (Measure)item;
-                var fragment = main.MesureFragment.NewInstance(measure.Name, measure.MeasureId, measure.Parent.Value, Male, Female, Child);
+                // -1 stands for no category, for a measure at the root.
+                var fragment = main.MesureFragment.NewInstance(measure.Name, measure.MeasureId, measure.Parent ?? -1, Male, Female, Child);
                 ReplaceFragment(fragment);
             }
 
@@ -388,7 +390,8 @@ namespace RadiologyMeasurements.Droid.Pages.Home
                     HasOptionsMenu = true;
                     Activity.RunOnUiThread(() =>
                     {
-                        if (!ViewModel.IsBusy)
+                        // No view model once the view is destroyed: there is no list to fill.
+                        if (ViewModel?.IsBusy == false)
                         {
 
                             if(ViewModel.Parent?.Card == true) //If the parent category is card, bring its children to the parent level
