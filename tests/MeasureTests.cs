@@ -1,5 +1,7 @@
 using System.IO;
 using System.Threading.Tasks;
+using Android.Content;
+using AndroidX.LocalBroadcastManager.Content;
 using RadiologyMeasurements.Droid.Helpers;
 using Xunit;
 
@@ -31,6 +33,10 @@ namespace RadiologyMeasurements.Tests
                 "  [2] text: Insall-Salvati = TL / PL\n" +
                 "  [3] imageView: image 80x40", page);
             Assert.Contains("menu: References", page);
+
+            // Once the page is gone, nothing of it waits for finished images.
+            device.Do(p => p.Back());
+            Assert.False(LocalBroadcastManager.GetInstance(null).SendBroadcast(new Intent("fr.valdetix.radiologymeasurements.RadiologyMeasurements.ImageCompleted")));
         }
 
         [Fact]

@@ -171,11 +171,12 @@ namespace RadiologyMeasurements.Droid
         }
 
         /// <summary>
-        /// All three receivers are unregistered here; the empty-queue one may already have been
-        /// released on arrival.
+        /// All three receivers and the view model's handler are released here; the empty-queue
+        /// receiver may already have been released on arrival.
         /// </summary>
         protected override void OnDestroy()
         {
+            ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
             NotifierHelper.Unregister(NoDBExceptionReceiver);
             ViewModel = null;
             NotifierHelper.Unregister(SKippedReceiver);

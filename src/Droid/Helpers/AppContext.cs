@@ -5,7 +5,7 @@ using Android.Content;
 namespace RadiologyMeasurements.Droid.Helpers
 {
     /// <summary>
-    /// Exposes a statically created instance as a context.
+    /// Exposes the application's context, which the system has attached to its base context.
     /// </summary>
     public class AppContext : Application
     {
@@ -15,9 +15,7 @@ namespace RadiologyMeasurements.Droid.Helpers
 
         public static Context getContext()
         {
-            return instance;
+            return Application.Context;
         }
-
-        static AppContext instance = new AppContext();
     }
 }

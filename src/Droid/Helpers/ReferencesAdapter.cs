@@ -97,7 +97,7 @@ namespace RadiologyMeasurements.Droid.Helpers
 
             {
                 leafNameTxt = { Text = item.Detail },
-                refTxt = { Text = item.Index.ToString() + "." }
+                refTxt = { Text = item.Index.HasValue ? item.Index + "." : "" }
             };
 
             return convertView;

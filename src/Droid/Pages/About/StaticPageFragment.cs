@@ -77,5 +77,11 @@ namespace RadiologyMeasurements.Droid.Pages.About {
                     break;
             }
         }
+
+        public override void OnDestroyView() {
+            // The page is gone: a Text change that arrives later has nothing to update.
+            ViewModel.PropertyChanged -= IsBusy_PropertyChanged;
+            base.OnDestroyView();
+        }
     }
 }

@@ -138,7 +138,9 @@ namespace RadiologyMeasurements.Droid.Pages.Mesure
 			base.OnStart();
 
 			// A new view model is built on every start, so returning from the zoom screen reloads
-			// the items.
+			// the items; the one of the earlier start is let go.
+			if (ViewModel != null)
+				ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
 			ViewModel = new MeasureViewModel(MeasureId, Male, Female, Child);
 			ViewModel.PropertyChanged += ViewModel_PropertyChanged;
 			ViewModel.LoadItemsCommand.Execute(MeasureId);
@@ -148,13 +150,14 @@ namespace RadiologyMeasurements.Droid.Pages.Mesure
             RefViewModel = new ReferenceViewModel(CategoryId, MeasureId, Male, Female, Child);
             RefViewModel.PropertyChanged += (sender, e) =>
             {
+                // The references can arrive after the fragment lost its activity or its view.
                 if (e.PropertyName == "HasRef")
                 {
-                    Activity.RunOnUiThread(() =>
+                    Activity?.RunOnUiThread(() =>
                     {
-                        if (RefViewModel.HasRef)
+                        if (RefViewModel?.HasRef == true)
                         {
-                            Activity.InvalidateOptionsMenu();
+                            Activity?.InvalidateOptionsMenu();
                         }
                     });
                 }
@@ -171,7 +174,8 @@ namespace RadiologyMeasurements.Droid.Pages.Mesure
                 case "IsBusy":
                         Activity.RunOnUiThread(() =>
                         {
-                            if (!ViewModel.IsBusy)
+                            // No view model once the view is destroyed: there is no list to fill.
+                            if (ViewModel?.IsBusy == false)
                             {
                                 var listView = View.FindViewById<ListView>(Resource.Id.mesure_list_items);
                                 if (tableItems != null)
@@ -208,12 +212,14 @@ namespace RadiologyMeasurements.Droid.Pages.Mesure
         void DownloadImagesInBackgroundIfNecessary()
         {
             var worker = new BackgroundWorker();
+            // The items are read here, as the view model can be gone by the time the worker runs.
+            var measureItems = ViewModel.MeasureItems;
             // Runs off the UI thread; returns early when every image file already exists, so no
             // download is started.
             worker.DoWork += async (sender, e) =>
             {
                 //Check is all images exist?
-                var missingImages = ViewModel.MeasureItems.Where(x => x.Type == ItemType.Image && !ImageExistsOnFS(x)).ToList();
+                var missingImages = measureItems.Where(x => x.Type == ItemType.Image && !ImageExistsOnFS(x)).ToList();
                 if (missingImages.Count == 0)
                     return;
 
@@ -237,12 +243,11 @@ namespace RadiologyMeasurements.Droid.Pages.Mesure
         }
 
         /// <summary>
-        /// e.Position indexes ViewModel.MeasureItems, which matches the adapter order because
-        /// tableItems is copied from it in order.
+        /// e.Position indexes tableItems, the list the adapter shows.
         /// </summary>
         void ListView_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
         {
-            var item = ViewModel.MeasureItems[e.Position];
+            var item = tableItems[e.Position];
             if (item.Type != ItemType.Image)
                 return;
 
@@ -292,10 +297,16 @@ namespace RadiologyMeasurements.Droid.Pages.Mesure
 
         /// <summary>
         /// The adapter is disposed before the view goes so it can release the image views it
-        /// created.
+        /// created; the view model's handler and the broadcast receiver are released, and
+        /// OnCreateView and OnStart take them again when the fragment comes back.
         /// </summary>
         public override void OnDestroyView()
         {
+            if (ViewModel != null)
+            {
+                ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
+            }
+            NotifierHelper.Unregister(ImageCompletedReceiver);
             var listView = View.FindViewById<ListView>(Resource.Id.mesure_list_items);
             if (listView != null) 
             {

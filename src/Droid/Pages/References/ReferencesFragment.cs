@@ -77,6 +77,10 @@ namespace RadiologyMeasurements.Droid.Pages.References
         {
             base.OnStart();
 
+            // Each start loads a new view model; the earlier one and its adapter are let go.
+            if (ViewModel != null)
+                ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
+            _adapter = null;
             ViewModel = new ReferenceViewModel(CategoryId, MeasureId, Male, Female, Child);
             ViewModel.PropertyChanged += ViewModel_PropertyChanged;
 			ViewModel.LoadReferencesCommand.Execute(null);
@@ -94,8 +98,8 @@ namespace RadiologyMeasurements.Droid.Pages.References
                     {
                         if (!ViewModel.IsBusy)
                         {
-                            // The adapter is created once on the first finished load and only
-                            // refreshed afterwards, since it reads from the view model.
+                            // The adapter is created on the view model's first finished load and
+                            // only refreshed afterwards, since it reads from the view model.
                             if (_adapter != null)
                             {
                                 _adapter.NotifyDataSetChanged();
@@ -109,6 +113,14 @@ namespace RadiologyMeasurements.Droid.Pages.References
                     });
                     break;
             }
+        }
+
+        public override void OnDestroyView()
+        {
+            // The list is gone: a load that ends later has nothing to fill.
+            if (ViewModel != null)
+                ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
+            base.OnDestroyView();
         }
     }
 }

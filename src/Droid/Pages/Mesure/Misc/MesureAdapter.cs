@@ -103,7 +103,8 @@ namespace RadiologyMeasurements.Droid.Pages.Mesure.Misc
                     view = context.LayoutInflater.Inflate(Resource.Layout.item_mesure_image, null);
                 var imageView = view.FindViewById<ImageView>(Resource.Id.imageView);
                 // Kept weakly so Dispose can free the bitmaps of image views still alive without
-                // keeping them from collection.
+                // keeping them from collection; the references to collected ones are dropped.
+                ImageViewsWeakRefs.RemoveAll(x => !x.TryGetTarget(out _));
                 ImageViewsWeakRefs.Add(new WeakReference<ImageView>(imageView));
                 // The item data may be a full URL; the prefix is stripped to get the local file
                 // name.
