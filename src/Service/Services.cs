@@ -86,8 +86,9 @@ namespace RadiologyMeasurements.Service
                     finally
                     {
                         // Unregisters the cancel callback whatever the outcome, so a later cancel
-                        // of the shared token does not touch a finished client.
+                        // of the shared token does not touch a finished client, which goes too.
                         registration.Dispose();
+                        webClient.Dispose();
                     }
                 };
 

@@ -47,6 +47,7 @@ namespace RadiologyMeasurements.ViewModels
                 WebClient webClient = new WebClient();
                 webClient.DownloadDataCompleted += (s, e) =>
                 {
+                    webClient.Dispose();
                     if (e.Error != null || e.Cancelled)
                     {
                         tcs.SetResult(false);
@@ -62,7 +63,16 @@ namespace RadiologyMeasurements.ViewModels
                         return;
                     }
 
-                    System.IO.File.WriteAllBytes(path, bytes);
+                    try
+                    {
+                        System.IO.File.WriteAllBytes(path, bytes);
+                    }
+                    catch (Exception)
+                    {
+                        // Storage full or the file locked: the image is not stored.
+                        tcs.SetResult(false);
+                        return;
+                    }
                     tcs.SetResult(true);
                 };
 

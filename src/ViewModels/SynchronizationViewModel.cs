@@ -316,6 +316,7 @@ namespace RadiologyMeasurements.ViewModels
                 finally
                 {
                     registration.Dispose();
+                    client.Dispose();
                 }
             };
 
