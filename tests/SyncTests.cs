@@ -38,14 +38,13 @@ namespace RadiologyMeasurements.Tests
         }
 
         [Fact]
-        public void ImagesFailingTheirMd5AreLeftOutOnceAndTheSyncStillOpensHome()
+        public void AnImageTheServerFailsIsNotAskedForAgainByTheScanThatFollows()
         {
             using var device = new Device();
-            device.Server.Execute("UPDATE category SET md5 = 'wrong'");
+            device.Server.Execute("UPDATE category SET picture = 'missing.png' WHERE name = 'Knee'");
 
             var home = device.Home();
             Assert.Contains("[0] categoryImage: no image | categoryTextView: Knee", home);
-            Assert.False(File.Exists(Path.Combine(device.Images, "knee.png")));
             // The scan that follows still fetches the measure images, and asks no more after them.
             Assert.True(File.Exists(Path.Combine(device.Images, "patella.png")));
             var requests = device.Server.Requests;
