@@ -12,7 +12,7 @@ namespace RadiologyMeasurements.Droid
     [Application]
     public class MainApplication : global::Android.App.Application, Application.IActivityLifecycleCallbacks
     {
-        public MainApplication(IntPtr handle, JniHandleOwnership transer) : base(handle, transer)
+        public MainApplication(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer)
         {
         }
 

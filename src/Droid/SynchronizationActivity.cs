@@ -28,7 +28,7 @@ namespace RadiologyMeasurements.Droid
 
         private BroadcastReceiver EmptyQueueReceiver;
         private BroadcastReceiver NoDBExceptionReceiver;
-        private BroadcastReceiver SKippedReceiver;
+        private BroadcastReceiver SkippedReceiver;
 
         /// <summary>
         /// Order matters: App.Initialize and Essentials init come before the receivers and view
@@ -71,7 +71,7 @@ namespace RadiologyMeasurements.Droid
 
             // Skipping navigates the same way as a finished sync, but this receiver is only
             // released in OnDestroy.
-            SKippedReceiver = NotifierHelper.Sub(NotifierHelper.POST_SKIPPED, intent =>
+            SkippedReceiver = NotifierHelper.Sub(NotifierHelper.POST_SKIPPED, intent =>
               {
                   RunOnUiThread(() =>
                   {
@@ -179,17 +179,17 @@ namespace RadiologyMeasurements.Droid
             ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
             NotifierHelper.Unregister(NoDBExceptionReceiver);
             ViewModel = null;
-            NotifierHelper.Unregister(SKippedReceiver);
+            NotifierHelper.Unregister(SkippedReceiver);
             ViewModel = null;
             NotifierHelper.Unregister(EmptyQueueReceiver);
             ViewModel = null;
             // Dropping the logo bitmap releases its native memory as soon as the activity is
             // destroyed.
-            ImageView imageBitmap = (ImageView)this.FindViewById(Resource.Id.imagemLogoSynchronizationProcessing);
-            if (imageBitmap != null)
+            ImageView logoView = (ImageView)this.FindViewById(Resource.Id.imagemLogoSynchronizationProcessing);
+            if (logoView != null)
             {
-                imageBitmap.SetImageBitmap(null);
-                imageBitmap = null;
+                logoView.SetImageBitmap(null);
+                logoView = null;
             }
 
             base.OnDestroy();

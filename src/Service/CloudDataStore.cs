@@ -447,7 +447,7 @@ namespace RadiologyMeasurements.Service
 		/// The man, woman and child flags are not applied here. Without a measureId, items from
 		/// every measure are returned.
 		/// </summary>
-		public async Task<List<MeasureItem>> GetMeasureItempsAsync(long? measureId, bool man, bool woman, bool child)
+		public async Task<List<MeasureItem>> GetMeasureItemsAsync(long? measureId, bool man, bool woman, bool child)
 		{
 			var items = new List<MeasureItem>();
 

@@ -100,7 +100,7 @@ namespace RadiologyMeasurements.ViewModels
                 Measure = await DataStore.GetMeasuresByIdAsync(measureId.Value);
 
                 MeasureItems = new List<MeasureItem>();
-                var measureItems = await DataStore.GetMeasureItempsAsync(measureId, man, woman, child);
+                var measureItems = await DataStore.GetMeasureItemsAsync(measureId, man, woman, child);
                 // Image items with no data are dropped since they have nothing to show; other item
                 // types are kept even when empty.
                 var show = measureItems.Where(x => x.Type != ItemType.Image || !string.IsNullOrWhiteSpace(x.Data));

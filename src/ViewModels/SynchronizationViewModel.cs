@@ -81,8 +81,8 @@ namespace RadiologyMeasurements.ViewModels
             {
                 // The prefix only makes a parsable absolute URI; just the file name of the result
                 // is returned, or null if parsing fails.
-                var m2 = new Uri(App.BackendUrl + "/uploaded/" + url);
-                string filename = System.IO.Path.GetFileName(m2.AbsolutePath);
+                var uri = new Uri(App.BackendUrl + "/uploaded/" + url);
+                string filename = System.IO.Path.GetFileName(uri.AbsolutePath);
                 return filename;
             }
             catch (Exception ex)
@@ -94,12 +94,12 @@ namespace RadiologyMeasurements.ViewModels
         private List<string> GetDownloadedImages()
         {
             var imagesFolderPath = FileAccessHelper.GetImagesFolder();
-            var filesByExtension3 = Directory.GetFiles(imagesFolderPath);
+            var files = Directory.GetFiles(imagesFolderPath);
 
 
 
             // Returns bare file names so they compare directly with database image file names.
-            return filesByExtension3.Select(x => new FileInfo(x).Name).ToList();
+            return files.Select(x => new FileInfo(x).Name).ToList();
         }
 
         public class NoDBException : Exception

@@ -61,15 +61,15 @@ namespace RadiologyMeasurements.Droid.Helpers
         /// Downloads one file, checks its MD5 and writes it to the Images folder; the task yields
         /// true only when the file was stored.
         /// </summary>
-        public Task<bool> StartDownload(FileToDownload filetoDownload)
+        public Task<bool> StartDownload(FileToDownload fileToDownload)
         {
-            filetoDownload.Status = DownloadFileStatus.QUEUED;
-            var url = filetoDownload.Url;
-            EnQueue(filetoDownload);
+            fileToDownload.Status = DownloadFileStatus.QUEUED;
+            var url = fileToDownload.Url;
+            EnQueue(fileToDownload);
             var tcs = new TaskCompletionSource<bool>();
             var webClient = new WebClient();
             // Cancelling the file's token aborts the underlying WebClient request.
-            var registration = filetoDownload.Token.Register(() => webClient.CancelAsync());
+            var registration = fileToDownload.Token.Register(() => webClient.CancelAsync());
             webClient.DownloadDataCompleted += (s, e) =>
             {
                 // The request has ended, whatever its outcome: the client and the registration go.
@@ -80,40 +80,40 @@ namespace RadiologyMeasurements.Droid.Helpers
                 if (e.Error != null)
                 {
                     tcs.SetResult(false);
-                    Unqueue(filetoDownload);
-                    filetoDownload.NotifyPropertyChanged(DownloadFileStatus.FAILED);
+                    Unqueue(fileToDownload);
+                    fileToDownload.NotifyPropertyChanged(DownloadFileStatus.FAILED);
                     return;
                 }
                 var data = e.Result;
                 var MD5 = MD5Helper.CalculateMD5(data);
-                var _MD5 = filetoDownload.MD5;
+                var _MD5 = fileToDownload.MD5;
                 // Data is stored only when the computed checksum equals the expected one.
                 if (MD5 == _MD5)
                 {
                     var root = FileAccessHelper.GetImagesFolder();
-                    var path = Path.Combine(root, filetoDownload.Filename);
+                    var path = Path.Combine(root, fileToDownload.Filename);
                     // Rejects a filename that resolves outside the Images folder, for example
                     // "../x.png".
                     if (!IsInsideFolder(root, path))
                     {
                         tcs.SetResult(false);
-                        Unqueue(filetoDownload);
-                        filetoDownload.NotifyPropertyChanged(DownloadFileStatus.FAILED);
+                        Unqueue(fileToDownload);
+                        fileToDownload.NotifyPropertyChanged(DownloadFileStatus.FAILED);
                         return;
                     }
                     File.WriteAllBytes(path, data);
                     tcs.SetResult(true);
-                    Unqueue(filetoDownload);
-                    filetoDownload.NotifyPropertyChanged(DownloadFileStatus.COMPLETED);
+                    Unqueue(fileToDownload);
+                    fileToDownload.NotifyPropertyChanged(DownloadFileStatus.COMPLETED);
                     return;
                 }
                 // On checksum mismatch the file leaves the queue as failed.
                 tcs.SetResult(false);
-                Unqueue(filetoDownload);
-                filetoDownload.NotifyPropertyChanged(DownloadFileStatus.FAILED);
+                Unqueue(fileToDownload);
+                fileToDownload.NotifyPropertyChanged(DownloadFileStatus.FAILED);
             };
             var uri = new Uri(url);
-            webClient.DownloadDataAsync(uri, filetoDownload.Token);
+            webClient.DownloadDataAsync(uri, fileToDownload.Token);
             return tcs.Task;
         }
 

@@ -143,14 +143,14 @@ namespace RadiologyMeasurements.Droid.Pages.About {
                 if (menu == null) {
                     return;
                 }
-                var menuItem1 = menu.FindViewById<BottomNavigationItemView>(Resource.Id.menu_male);
-                var menuItem2 = menu.FindViewById<BottomNavigationItemView>(Resource.Id.menu_female);
-                var menuItem3 = menu.FindViewById<BottomNavigationItemView>(Resource.Id.menu_child);
-                var menuItem4 = menu.FindViewById<BottomNavigationItemView>(Resource.Id.menu_about);
-                menuItem1.SetTitle(TranslationService.t("HOMME"));
-                menuItem2.SetTitle(TranslationService.t("FEMME"));
-                menuItem3.SetTitle(TranslationService.t("ENFANT"));
-                menuItem4.SetTitle(TranslationService.t("ABOUT"));
+                var itemMale = menu.FindViewById<BottomNavigationItemView>(Resource.Id.menu_male);
+                var itemFemale = menu.FindViewById<BottomNavigationItemView>(Resource.Id.menu_female);
+                var itemChild = menu.FindViewById<BottomNavigationItemView>(Resource.Id.menu_child);
+                var itemAbout = menu.FindViewById<BottomNavigationItemView>(Resource.Id.menu_about);
+                itemMale.SetTitle(TranslationService.t("HOMME"));
+                itemFemale.SetTitle(TranslationService.t("FEMME"));
+                itemChild.SetTitle(TranslationService.t("ENFANT"));
+                itemAbout.SetTitle(TranslationService.t("ABOUT"));
             }
             catch (Exception exp)
             {

@@ -50,12 +50,12 @@ namespace RadiologyMeasurements.Droid.Pages.About {
             // get the viewModel that contains our data
             ViewModel = new AboutLongVersionViewModel(Page);
             // Subscribes before loading so a Text change raised during Execute is not missed.
-            ViewModel.PropertyChanged += IsBusy_PropertyChanged;
+            ViewModel.PropertyChanged += ViewModel_PropertyChanged;
             ViewModel.LoadTextCommand.Execute(null);
             return view;
         }
 
-        void IsBusy_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
+        void ViewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
             switch (e.PropertyName) {
                 case "Text":
                     // The change may be raised off the UI thread, so the WebView is updated on it.
@@ -80,7 +80,7 @@ namespace RadiologyMeasurements.Droid.Pages.About {
 
         public override void OnDestroyView() {
             // The page is gone: a Text change that arrives later has nothing to update.
-            ViewModel.PropertyChanged -= IsBusy_PropertyChanged;
+            ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
             base.OnDestroyView();
         }
     }

@@ -10,7 +10,6 @@ using RadiologyMeasurements.Service;
 using RadiologyMeasurements.Droid.Helpers;
 using RadiologyMeasurements.ViewModels;
 using RadiologyMeasurements.Models;
-using main = RadiologyMeasurements.Droid.Pages.Mesure;
 using System.Linq;
 using System.Threading.Tasks;
 using AndroidX.AppCompat.Widget;
@@ -225,7 +224,7 @@ namespace RadiologyMeasurements.Droid.Pages.Home
             {
                 var measure = (Measure)item;
                 // -1 stands for no category, for a measure at the root.
-                var fragment = main.MesureFragment.NewInstance(measure.Name, measure.MeasureId, measure.Parent ?? -1, Male, Female, Child);
+                var fragment = Mesure.MesureFragment.NewInstance(measure.Name, measure.MeasureId, measure.Parent ?? -1, Male, Female, Child);
                 ReplaceFragment(fragment);
             }
 

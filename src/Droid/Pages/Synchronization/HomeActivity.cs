@@ -6,7 +6,6 @@ using Android.Runtime;
 using Android.Views;
 using RadiologyMeasurements.Droid.Helpers;
 using RadiologyMeasurements.Models;
-using main = RadiologyMeasurements.Droid.Pages.Mesure;
 using RadiologyMeasurements.Models.Enumerations;
 using Android.Widget;
 using AndroidX.AppCompat.App;
