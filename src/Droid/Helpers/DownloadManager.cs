@@ -85,10 +85,9 @@ namespace RadiologyMeasurements.Droid.Helpers
                     return;
                 }
                 var data = e.Result;
-                var MD5 = MD5Helper.CalculateMD5(data);
-                var _MD5 = fileToDownload.MD5;
+                var md5 = MD5Helper.CalculateMD5(data);
                 // Data is stored only when the computed checksum equals the expected one.
-                if (MD5 == _MD5)
+                if (md5 == fileToDownload.MD5)
                 {
                     var root = FileAccessHelper.GetImagesFolder();
                     var path = Path.Combine(root, fileToDownload.Filename);

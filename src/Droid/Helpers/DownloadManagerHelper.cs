@@ -112,9 +112,7 @@ namespace RadiologyMeasurements.Droid.Helpers
 
         public async static Task<bool> DownloadAllImages()
         {
-            List<IImage> files;
-            var toDownload = await GetAllImageToDownload();
-            files = toDownload;
+            var files = await GetAllImageToDownload();
 
             if (files.Count > 0)
             {

@@ -13,7 +13,7 @@ namespace RadiologyMeasurements.Droid.Helpers
 			{
 				try
 				{
-					disposable?.Dispose();
+					disposable.Dispose();
 				}
 				catch { }
 			}

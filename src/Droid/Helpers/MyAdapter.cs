@@ -197,9 +197,8 @@ namespace RadiologyMeasurements.Droid.Helpers
             foreach (WeakReference<View> view in ImageViewsWeakRefs)
             {
                 if (view.TryGetTarget(out var target))
-                    if (target is ImageView)
-                        if (target is ImageView imgView)
-                            FreeMemory.TryToDispose(imgView);
+                    if (target is ImageView imgView)
+                        FreeMemory.TryToDispose(imgView);
             }
             inflater = null;
             base.Dispose(disposing);

@@ -33,7 +33,7 @@ namespace RadiologyMeasurements.Droid.Helpers
         /// Splits each reference description into lines and pre-parses them, so Count reflects
         /// lines rather than references.
         /// </summary>
-        public ReferencesAdapter(ReferenceViewModel viewModel, Context context, int resource) : base(context, resource, (System.Collections.IList)viewModel.References)
+        public ReferencesAdapter(ReferenceViewModel viewModel, Context context, int resource) : base(context, resource, viewModel.References)
         {
             c = context;
             this.resource = resource;

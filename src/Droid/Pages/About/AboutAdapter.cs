@@ -68,7 +68,6 @@ namespace RadiologyMeasurements.Droid.Pages.About {
         private View InflateAppInfo(View convertView, int position, ViewGroup parent) {
             if (convertView == null) {
                 convertView = inflater.Inflate(Resource.Layout.cell_about_profile, parent, false);
-                ;
             }
 
             var appInfo = "";
@@ -105,7 +104,6 @@ namespace RadiologyMeasurements.Droid.Pages.About {
         private View InflateMenu(View convertView, int position, ViewGroup parent) {
             if (convertView == null) {
                 convertView = inflater.Inflate(Resource.Layout.cell_home_with_text_and_icon, parent, false);
-                ;
             }
 
             var item = "";

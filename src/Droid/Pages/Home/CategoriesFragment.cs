@@ -155,7 +155,7 @@ namespace RadiologyMeasurements.Droid.Pages.Home
             {
                 var searchView = View.FindViewById<SearchView>(Resource.Id.searchView);
                 var imm = (InputMethodManager)Activity.GetSystemService("input_method");
-                imm.HideSoftInputFromWindow(searchView.WindowToken, 0);
+                imm.HideSoftInputFromWindow(searchView.WindowToken, HideSoftInputFlags.None);
             }
             catch (Exception) { }
         }

@@ -121,7 +121,7 @@ namespace RadiologyMeasurements.Droid.Pages.Mesure.Misc
 
                     // The height keeps the bitmap's aspect ratio for the available width, e.g.
                     // width 1036 and a 800x400 bitmap gives 518.
-                    int height = (int)(((double)width) * ((double)bitmap.Height) / ((double)bitmap.Width));
+                    int height = (int)((double)width * bitmap.Height / bitmap.Width);
                     // Cleaning
                     imageView.SetImageBitmap(null);
                     // Display new one
