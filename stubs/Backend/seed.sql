@@ -1,6 +1,6 @@
 -- Seed of the stand-in content server: the schema as the app's queries read it, and content
--- in English and French for every job. measure has no active or is_payed column: the app's
--- AlterTable adds them after the download.
+-- in English and French for every screen of the app. measure has no active or is_payed column:
+-- the app's AlterTable adds them after the download.
 CREATE TABLE category (id INTEGER PRIMARY KEY, name TEXT, name_fr TEXT, description TEXT, description_fr TEXT,
   picture TEXT, md5 TEXT, parent INTEGER, rank INTEGER, active INTEGER, is_payed INTEGER, is_man INTEGER,
   is_woman INTEGER, is_children INTEGER, is_card INTEGER, tags TEXT, tags_fr TEXT);
