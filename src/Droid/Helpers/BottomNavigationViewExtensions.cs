@@ -12,7 +12,7 @@ namespace RadiologyMeasurements.Droid.Helpers
         /// </summary>
         /// <param name="bottomNavigationView">The native Android BottomNavigationView from Xamarin Forms</param>
         /// <param name="enableShiftMode">Indicates if the shift mode should be enabled or disabled.</param>
-        public static void xSetShiftMode(this BottomNavigationView bottomNavigationView, bool enableShiftMode, bool enableItemShiftMode)
+        public static void SetShiftMode(this BottomNavigationView bottomNavigationView, bool enableShiftMode, bool enableItemShiftMode)
         {
             // Any reflection or cast failure is swallowed, leaving the view unchanged.
             try
